@@ -1,0 +1,13 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.Windows.Controls;
+
+namespace EikonDM.Interfaces
+{
+    public class ComponentData
+    {
+        public string Name;
+        public string Version;
+        public string AssemblyPath;
+    }
+}

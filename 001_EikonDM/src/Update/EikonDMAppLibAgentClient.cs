@@ -1,0 +1,30 @@
+using AppLibAgentClient;
+
+namespace EikonDM.Update
+{
+    public interface IEikonDMAppLibAgentClient
+    {
+        ResultType GetComponentSync(string componentName, out CoComponent component);
+        ResultType GetComponentListSync(ComponentType componentType, out CoComponent[] components);
+    }
+
+    public class EikonDMAppLibAgentClient : IEikonDMAppLibAgentClient
+    {
+        private readonly CoAppLibAgentClient _agent;
+
+        public EikonDMAppLibAgentClient()
+        {
+            _agent = new CoAppLibAgentClientClass();
+        }
+
+        public ResultType GetComponentSync(string componentName, out CoComponent component)
+        {
+            return _agent.GetComponentSync(componentName, out component);
+        }
+
+        public ResultType GetComponentListSync(ComponentType componentType, out CoComponent[] components)
+        {
+            return _agent.GetComponentListSync(componentType, out components);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace CyvaVio.Core.ProxyAgent
+{
+	public class WinINetManager
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace CyvaVio.Core.Ssl
+{
+	public class Tls
+	{
+	}
+}
