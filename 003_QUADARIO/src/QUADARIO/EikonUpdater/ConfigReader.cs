@@ -109,7 +109,7 @@ namespace QUADARIO.EikonUpdater
         private void ReadEikonRootXML(){
             // The leading backslash is needed because it is joined to the special folder path by
             // plain string concatenation.
-            string strRelativeEikonRoot = @"\Thomson Calleria\Eikon Data\EikonRoot.xml";
+            string strRelativeEikonRoot = @"\Minerex Calleria\Eikon Data\EikonRoot.xml";
             // First we search the EikonRoot.xml from Machine folder
             string path = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + strRelativeEikonRoot;
             // if Machine folder not found, we then look for the user's folder

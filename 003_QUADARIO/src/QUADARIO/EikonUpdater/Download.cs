@@ -307,8 +307,8 @@ namespace QUADARIO.EikonUpdater
         public void Start()
         {
             mainThread = new Thread(new ThreadStart(DownloadThreadProc));
-            mainThread.Start();
             SetState(DownloadState.Working);
+            mainThread.Start();
         }
 
         public void Cancel()

@@ -1113,6 +1113,7 @@ namespace QUADARIO.EikonUpdater
             // Clearing the list after cancelling drops all state. Later result queries return
             // empty lists and error code 0.
             m_downloadList.Clear();
+            m_item = 0;
         }
 
         public List<string> GetDownloadedStringIDs()
@@ -1244,7 +1245,7 @@ namespace QUADARIO.EikonUpdater
 
         private void download_RequestCompleted(object sender, EventArgs e)
         {
-            // m_item counts finished downloads, both completed and failed, since the last Cleanup.
+            // m_item counts finished downloads, both completed and failed, since the last Cleanup or Cancel.
             // The batch ends when it reaches the list size, so every Download must raise exactly
             // one of RequestCompleted or RequestError.
             m_item++;
