@@ -1,5 +1,4 @@
 using System.Windows;
-using Microsoft.Windows.MyShell;
 
 namespace CyvaVio.Desktop.SDK.UI
 {

@@ -10,7 +10,7 @@ namespace CyvaVio.Desktop.SDK.UI
     /// The template must supply PART_DropDown. Both the open binding and the close handler read it
     /// as a ToggleButton.
     /// </summary>
-    [TemplatePart(Name = "PART_DropDown", Type = typeof (Button))]
+    [TemplatePart(Name = "PART_DropDown", Type = typeof (ToggleButton))]
     public class SplitButton : Button
     {
         static SplitButton()

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Windows.MyShell;
 using CyvaVio.Desktop.SDK.UI.Properties;
 
 namespace CyvaVio.Desktop.SDK.UI
