@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Linq;
 using System.Windows.Media;
 using CyvaVio.Desktop.SDK.UI.ViewModel;
@@ -148,6 +149,23 @@ namespace CyvaVio.Desktop.SDK.UI
             }
 
             return scrolled;
+        }
+
+        /// <summary>
+        /// While IsScrollable, a wheel turn moves the innermost scroll viewer under the mouse that
+        /// can still move that way; when none can, the event is left unhandled.
+        /// </summary>
+        protected override void OnPreviewMouseWheel(MouseWheelEventArgs e)
+        {
+            base.OnPreviewMouseWheel(e);
+            if (!IsScrollable || e.Handled)
+            {
+                return;
+            }
+
+            // Nested viewers come after their ancestors in the list, so the last match is the innermost.
+            var scrollViewer = GetChildScrollViewers(this).LastOrDefault(v => v.IsMouseOver && CanScroll(v, e.Delta));
+            e.Handled = TryVerticalScroll(scrollViewer, e.Delta);
         }
 
         public override void OnApplyTemplate()
