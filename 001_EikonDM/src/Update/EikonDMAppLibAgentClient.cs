@@ -2,12 +2,6 @@ using AppLibAgentClient;
 
 namespace EikonDM.Update
 {
-    public interface IEikonDMAppLibAgentClient
-    {
-        ResultType GetComponentSync(string componentName, out CoComponent component);
-        ResultType GetComponentListSync(ComponentType componentType, out CoComponent[] components);
-    }
-
     public class EikonDMAppLibAgentClient : IEikonDMAppLibAgentClient
     {
         private readonly CoAppLibAgentClient _agent;
