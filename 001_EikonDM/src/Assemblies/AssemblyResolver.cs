@@ -154,7 +154,7 @@ namespace EikonDM.Assemblies
             {
                 try
                 {
-                    var regex = new Regex("\\%([^]]*)\\%");
+                    var regex = new Regex("\\%([^%]*)\\%");
                     var tokenList = regex.Matches(eikonXmlFolder.Replace(Environment.NewLine,"")).Cast<Match>().Select(x => x.Groups[1].Value).ToList();
 
                     foreach (var token in tokenList)
