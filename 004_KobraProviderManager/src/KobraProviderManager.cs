@@ -135,11 +135,15 @@ namespace KobraProviderManager
     {
         /// <summary>
         /// No DispIds are given here, so dispatch goes by the source interface definition.
+        /// The methods are explicit so the events of the same names can sit beside them.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void OnPropertyChanged([In, MarshalAs(UnmanagedType.BStr)] string bstrPropertyName, [In, MarshalAs(UnmanagedType.BStr)] string bstrPropertyValue);
+        extern void IKobraPropertyProviderEvents.OnPropertyChanged([In, MarshalAs(UnmanagedType.BStr)] string bstrPropertyName, [In, MarshalAs(UnmanagedType.BStr)] string bstrPropertyValue);
         [MethodImpl(MethodImplOptions.InternalCall)]
-        public virtual extern void OnPropertyRemoved([In, MarshalAs(UnmanagedType.BStr)] string bstrPropertyName);
+        extern void IKobraPropertyProviderEvents.OnPropertyRemoved([In, MarshalAs(UnmanagedType.BStr)] string bstrPropertyName);
+
+        public virtual extern event IKobraPropertyProviderEvents_OnPropertyChangedEventHandler OnPropertyChanged;
+        public virtual extern event IKobraPropertyProviderEvents_OnPropertyRemovedEventHandler OnPropertyRemoved;
     }
 
     [TypeLibType(TypeLibTypeFlags.FCanCreate)]
@@ -233,5 +237,11 @@ namespace KobraProviderManager
         [DispId(17)]
         [TypeLibFunc(TypeLibFuncFlags.FHidden)]
         public virtual extern void SetIPCRole([In] IPCRole enumIPCRole, [In, MarshalAs(UnmanagedType.BStr)] string bstrROTName);
+
+        public virtual extern bool IsInitialised
+        {
+            [MethodImpl(MethodImplOptions.InternalCall)]
+            get;
+        }
     }
 }
