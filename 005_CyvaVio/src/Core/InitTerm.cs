@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
-using CyvaVio.Core.Collections;
 using CyvaVio.Core.Logs;
 using CyvaVio.Core.Network;
 using CyvaVio.Core.ProxyAgent;

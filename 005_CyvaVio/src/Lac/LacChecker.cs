@@ -37,8 +37,15 @@ namespace CyvaVio.Lac
         /// </summary>
         internal static int Check(string lacDirectory, ISimpleLog log)
         {
-            // ConsoleOutput is only set inside CheckImpl, so on the first call in a process it is
-            // still false here and no ConsoleLogger is added.
+            // lacutil.exe console only
+            var entryAssm = Assembly.GetEntryAssembly();
+            // Only a host whose entry assembly name contains "lacutil" gets coloured console
+            // output. The flag is static and is never reset to false.
+            if (entryAssm != null && entryAssm.GetName().FullName.IndexOf("lacutil", StringComparison.InvariantCultureIgnoreCase) >=0)
+                g_consoleOutput = true;
+
+            // Console mode is settled above, so a lacutil host also gets every log line on the
+            // console through a ConsoleLogger.
             var theLog = ConsoleOutput ? new ConsoleLogger(log) : log;
 
             return new LacChecker(theLog).CheckImpl(lacDirectory);
@@ -236,13 +243,6 @@ namespace CyvaVio.Lac
         private int CheckImpl(string lacDirectory)
         {
             var timeRef = DateTime.Now;
-
-            // lacutil.exe console only
-            var entryAssm = Assembly.GetEntryAssembly();
-            // Only a host whose entry assembly name contains "lacutil" gets coloured console
-            // output. The flag is static and is never reset to false.
-            if (entryAssm != null && entryAssm.GetName().FullName.IndexOf("lacutil", StringComparison.InvariantCultureIgnoreCase) >=0)
-                g_consoleOutput = true;
 
             // get config provider
             IKobraPropertyProvider provider = new KobraConfigProvider(_log).GetConfigProvider();

@@ -1,0 +1,10 @@
+namespace CyvaVio.Core.Logs
+{
+	public enum LogSeverity
+	{
+		Debug,
+		Info,
+		Warning,
+		Error
+	}
+}
