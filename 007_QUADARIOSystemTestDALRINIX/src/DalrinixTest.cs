@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Json;
 using QUADARIO.SystemTest.DALRINIX.Properties;
-using QUADARIO.SystemTest.DALRINIX.Tests.DalrinixInternalNetwork;
 using QUADARIO.SystemTest.Groups;
 using QUADARIO.SystemTest.DALRINIX.Tests;
 using QUADARIO.SystemTest.Messages;

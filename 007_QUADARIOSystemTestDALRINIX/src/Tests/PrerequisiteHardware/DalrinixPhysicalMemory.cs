@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
-using QUADARIO.SystemTest.Core.Interfaces;
 using QUADARIO.SystemTest.Core.Utils;
 using QUADARIO.SystemTest.Utils;
-using Messages = QUADARIO.SystemTest.Messages.Messages;
 
 namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteHardware
 {
+    using Messages = QUADARIO.SystemTest.Messages.Messages;
+
 	public class DalrinixPhysicalMemory : Test
 	{
 		/// <summary>

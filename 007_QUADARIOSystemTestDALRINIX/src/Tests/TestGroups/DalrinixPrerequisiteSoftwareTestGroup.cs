@@ -1,5 +1,3 @@
-using QUADARIO.SystemTest.Extensions;
-using QUADARIO.SystemTest.Tests;
 using QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteSoftware;
 
 namespace QUADARIO.SystemTest.DALRINIX.Tests.TestGroups
