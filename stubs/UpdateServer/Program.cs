@@ -1,5 +1,5 @@
-// Stand-in for the update server that EikonUpdater calls: starts the server of Server.cs on a
-// package folder and a loopback port.
+// Stand-in for the update server, the heartbeat and the admin portal that EikonUpdater calls: starts
+// the server of Server.cs on a package folder and a loopback port.
 using System;
 using System.Threading;
 
@@ -16,7 +16,7 @@ namespace UpdateServer
             }
             using (var server = new Server(args[0], int.Parse(args[1])))
             {
-                Console.WriteLine("Serving {0} at {1}. Ctrl+C stops it.", args[0], server.Url);
+                Console.WriteLine("Serving {0} at {1} (update server, and proxy for the heartbeat and admin portal). Ctrl+C stops it.", args[0], server.Url);
                 Thread.Sleep(Timeout.Infinite);
             }
             return 0;

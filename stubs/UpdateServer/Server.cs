@@ -1,29 +1,36 @@
-// Stand-in for the update server that EikonUpdater calls. It serves the packages that packages.xml
-// in its folder names, and computes every answer from the request and that folder.
+// Stand-in for the update server, the heartbeat and the admin portal that EikonUpdater calls. It
+// serves the packages that packages.xml in its folder names, and computes every answer from the
+// request and that folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Runtime.Serialization.Json;
+using System.Security.Authentication;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Xml.Linq;
 using AdminPortal.ModelsClient;
+using Mono.Security.X509;
 
 namespace UpdateServer
 {
     /// <summary>
-    /// An HTTP server on 127.0.0.1 that answers the update-server calls and the package downloads
-    /// (/files/name).
+    /// An HTTP server on 127.0.0.1. Plain requests are the update-server calls and the package
+    /// downloads (/files/name). A CONNECT request makes it the proxy: it ends the TLS itself, with a
+    /// certificate it makes for the host asked for, and answers the heartbeat and admin-portal calls.
     /// The folder's packages.xml holds one
     /// &lt;Package file="" name="" type="CORE|ADDON|EIKONDM" id="" version="" platform="x86|x64"/&gt;
     /// per package.
     /// </summary>
     public sealed class Server : IDisposable
     {
+        private static readonly Dictionary<string, X509Certificate2> _certificates = new Dictionary<string, X509Certificate2>();
         private readonly TcpListener _listener;
         private readonly string _folder;
 
@@ -73,6 +80,14 @@ namespace UpdateServer
                 {
                     Stream stream = client.GetStream();
                     var request = new Request(stream);
+                    if (request.Method == "CONNECT")
+                    {
+                        Write(stream, "HTTP/1.1 200 Connection established\r\n\r\n");
+                        var tls = new SslStream(stream);
+                        tls.AuthenticateAsServer(CertificateFor(request.Target.Split(':')[0]), false, SslProtocols.Tls12, false);
+                        stream = tls;
+                        request = new Request(stream);
+                    }
                     Answer(request, stream);
                     stream.Flush();
                 }
@@ -103,6 +118,7 @@ namespace UpdateServer
             }
             try
             {
+                const string portal = "/apps/desktopdeployment/api/public/";
                 switch (path)
                 {
                     case "/api/write/installation/register":
@@ -119,6 +135,22 @@ namespace UpdateServer
                         var wanted = Read<GetLatestAddOnInfo>(request);
                         var addOn = Latest(wanted.CorePackagePlatform, wanted.AddOnStringId, null);
                         Reply(stream, addOn == null ? "404 Not Found" : "200 OK", addOn == null ? null : Json(ToPackageInfo(addOn)));
+                        break;
+                    case "/network.xml":
+                        // Reached through the proxy, so the machine is on the internet.
+                        Reply(stream, "200 OK", Encoding.UTF8.GetBytes("<Heartbeat network=\"1\"/>"));
+                        break;
+                    case portal + "package/getlatesteikondm":
+                        var eikonDM = Latest(Read<string>(request), null, "EIKONDM");
+                        Reply(stream, eikonDM == null ? "404 Not Found" : "200 OK", eikonDM == null ? null : Encoding.UTF8.GetBytes(FileUrl(eikonDM)));
+                        break;
+                    case portal + "package/getlatestpackages":
+                        Reply(stream, "200 OK", Json(Newer(Read<GetLatestPackagesInfo>(request).InstalledPackageInfo).Select(ToPackageInfo).ToList()));
+                        break;
+                    case portal + "package/getlatestupgradeaddons":
+                        var installed = Read<InstalledPackagesInfo>(request);
+                        var addOns = (installed.AddonStringIdList ?? new List<string>()).Select(id => Latest(installed.PackagePlatform, id, null));
+                        Reply(stream, "200 OK", Json(addOns.Where(p => p != null).Select(ToPackageInfo).ToList()));
                         break;
                     default:
                         Reply(stream, "404 Not Found", null);
@@ -254,6 +286,35 @@ namespace UpdateServer
             using (var content = File.OpenRead(Path.Combine(_folder, package.File)))
             {
                 return string.Concat(algorithm.ComputeHash(content).Select(b => b.ToString("x2")));
+            }
+        }
+
+        private static X509Certificate2 CertificateFor(string host)
+        {
+            lock (_certificates)
+            {
+                X509Certificate2 certificate;
+                if (!_certificates.TryGetValue(host, out certificate))
+                {
+                    var key = new RSACryptoServiceProvider(2048);
+                    var builder = new X509CertificateBuilder(3)
+                    {
+                        SerialNumber = new byte[] { 1 },
+                        IssuerName = "CN=" + host,
+                        SubjectName = "CN=" + host,
+                        NotBefore = DateTime.UtcNow.AddDays(-1),
+                        NotAfter = DateTime.UtcNow.AddYears(1),
+                        SubjectPublicKey = key,
+                        Hash = "SHA256"
+                    };
+                    // SslStream takes the private key only from a PKCS#12 blob under Mono.
+                    var pkcs12 = new PKCS12 { Password = host };
+                    pkcs12.AddCertificate(new Mono.Security.X509.X509Certificate(builder.Sign(key)));
+                    pkcs12.AddPkcs8ShroudedKeyBag(key);
+                    certificate = new X509Certificate2(pkcs12.GetBytes(), host);
+                    _certificates[host] = certificate;
+                }
+                return certificate;
             }
         }
 
