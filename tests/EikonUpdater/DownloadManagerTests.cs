@@ -68,18 +68,12 @@ namespace Tests.EikonUpdater
             return string.Concat(algorithm.ComputeHash(data).Select(b => b.ToString("x2")));
         }
 
-        // Runs the batch and returns which end event came.
+        // Runs the batch, recording Started and Progress, and returns which end event came.
         private static string Run(DownloadManager manager, List<string> events)
         {
-            var done = new ManualResetEvent(false);
             manager.DownloadStarted += (s, e) => { lock (events) events.Add("Started"); };
             manager.DownloadProgress += (s, e) => { lock (events) events.Add("Progress"); };
-            string end = null;
-            manager.DownloadCompleted += (s, e) => { end = "Completed"; done.Set(); };
-            manager.DownloadStopped += (s, e) => { end = "Stopped"; done.Set(); };
-            manager.Start();
-            Assert.True(done.WaitOne(30000), "the batch never ended");
-            return end;
+            return StandInTests.RunBatch(manager, () => { manager.Start(); return true; });
         }
 
         [Fact]

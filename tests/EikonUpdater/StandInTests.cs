@@ -80,7 +80,7 @@ namespace Tests.EikonUpdater
         /// <summary>
         /// Waits for the manager's batch, started by the call, to end; returns which end came.
         /// </summary>
-        protected static string RunBatch(DownloadManager manager, Func<bool> start)
+        internal static string RunBatch(DownloadManager manager, Func<bool> start)
         {
             var done = new ManualResetEvent(false);
             string end = null;
