@@ -142,7 +142,9 @@ namespace KobraProviderManager
         [MethodImpl(MethodImplOptions.InternalCall)]
         extern void IKobraPropertyProviderEvents.OnPropertyRemoved([In, MarshalAs(UnmanagedType.BStr)] string bstrPropertyName);
 
+        [method: MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern event IKobraPropertyProviderEvents_OnPropertyChangedEventHandler OnPropertyChanged;
+        [method: MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern event IKobraPropertyProviderEvents_OnPropertyRemovedEventHandler OnPropertyRemoved;
     }
 
