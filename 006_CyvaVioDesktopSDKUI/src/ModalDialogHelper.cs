@@ -98,8 +98,8 @@ namespace CyvaVio.Desktop.SDK.UI
             target.WindowStartupLocation = WindowStartupLocation.Manual;
             // Centres on the hosting source's rectangle. Example at a 1:1 transform: owner at 100
             // and 800 wide with a dialog 400 wide gives Left = 100 + (800 - 400) / 2 = 300.
-            target.Left = wpfOwnerLocation.X + (wpfOwnerSize.X - target.Width) / 2;
-            target.Top = wpfOwnerLocation.Y + (wpfOwnerSize.Y - target.Height) / 2;
+            target.Left = wpfOwnerLocation.X + (wpfOwnerSize.X - target.ActualWidth) / 2;
+            target.Top = wpfOwnerLocation.Y + (wpfOwnerSize.Y - target.ActualHeight) / 2;
         }
 
         void EnableOwner(bool isEnabled)

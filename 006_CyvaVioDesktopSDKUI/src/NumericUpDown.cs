@@ -233,6 +233,10 @@ namespace CyvaVio.Desktop.SDK.UI
 
         protected virtual void OnFormatChanged(RoutedEventArgs args)
         {
+            if (text != null)
+            {
+                text.Text = Value.ToString(Format, CultureInfo.CurrentCulture);
+            }
             RaiseEvent(args);
         }
 

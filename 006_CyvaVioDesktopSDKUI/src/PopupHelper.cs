@@ -116,7 +116,7 @@ namespace CyvaVio.Desktop.SDK.UI
                         new[]
                         {
                             new CustomPopupPlacement(new Point(popupMargin.Left + targetSize.Width - popupSize.Width, popupMargin.Bottom), PopupPrimaryAxis.None),
-                            new CustomPopupPlacement(new Point(popupMargin.Left + targetSize.Width - popupSize.Width, targetSize.Height - popupSize.Height - popupMargin.Bottom), PopupPrimaryAxis.None)
+                            new CustomPopupPlacement(new Point(popupMargin.Left + targetSize.Width - popupSize.Width, targetSize.Height - popupSize.Height - popupMargin.Top), PopupPrimaryAxis.None)
                         };
                     break;
 
@@ -253,7 +253,7 @@ namespace CyvaVio.Desktop.SDK.UI
                                 PositionCorner(targetCorner, HorizontalAlignment.Right, isCornerVisible);
                             }
 
-                            isCornerVisible = popupPoint.X < 1;
+                            isCornerVisible = popupPoint.X < -1;
                             if (popupBridge != null)
                             {
                                 popupBridge.Width = visibleWidth;

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using CyvaVio.Desktop.SDK.UI.Tools;
 
 namespace CyvaVio.Desktop.SDK.UI
 {
@@ -68,10 +69,12 @@ namespace CyvaVio.Desktop.SDK.UI
 		/// <returns>The ImageBrush object.</returns>
 		private ImageBrush BrushFromBitmap( Bitmap bitmap )
 		{
-			var bitmapSource = Imaging.CreateBitmapSourceFromHBitmap( bitmap.GetHbitmap(),
+			var hBitmap = bitmap.GetHbitmap();
+			var bitmapSource = Imaging.CreateBitmapSourceFromHBitmap( hBitmap,
 			                                                         IntPtr.Zero,
 			                                                         Int32Rect.Empty,
 			                                                         BitmapSizeOptions.FromEmptyOptions() );
+			NativeWindowHelper.DeleteObject( hBitmap );
 			var brush = new ImageBrush( bitmapSource );
 			brush.Freeze();
 			return brush;
@@ -84,10 +87,12 @@ namespace CyvaVio.Desktop.SDK.UI
 		/// <returns>The BitmapSource object.</returns>
 		protected BitmapSource BitmapSourceFromBitmap( Bitmap bitmap )
 		{
-			var bitmapSource = Imaging.CreateBitmapSourceFromHBitmap( bitmap.GetHbitmap(),
+			var hBitmap = bitmap.GetHbitmap();
+			var bitmapSource = Imaging.CreateBitmapSourceFromHBitmap( hBitmap,
 			                                                         IntPtr.Zero,
 			                                                         Int32Rect.Empty,
 			                                                         BitmapSizeOptions.FromEmptyOptions() );
+			NativeWindowHelper.DeleteObject( hBitmap );
 			// Freezing lets the image be shared across elements and threads.
 			bitmapSource.Freeze();
 			return bitmapSource;
@@ -100,9 +105,11 @@ namespace CyvaVio.Desktop.SDK.UI
 		/// <returns>An ImageBrush object.</returns>
 		protected ImageBrush BrushFromSprite( System.Drawing.Rectangle rect )
 		{
-			// The cropped bitmap is not disposed here; the brush holds its own copy of the pixels.
-			var bitmap = GetSubBitmap( this.Sprite, rect );
-			return BrushFromBitmap( bitmap );
+			// The cropped bitmap is disposed once the brush is made; the brush holds its own copy of the pixels.
+			using( var bitmap = GetSubBitmap( this.Sprite, rect ) )
+			{
+				return BrushFromBitmap( bitmap );
+			}
 		}
 	}
 }

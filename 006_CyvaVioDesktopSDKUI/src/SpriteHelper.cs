@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using CyvaVio.Desktop.SDK.UI.Tools;
 
 namespace CyvaVio.Desktop.SDK.UI
 {
@@ -107,12 +108,14 @@ namespace CyvaVio.Desktop.SDK.UI
 
         public static ImageBrush BrushFromBitmap(Bitmap bitmap)
         {
-            // GetHbitmap makes a GDI copy that WPF reads from; the BitmapSource does not depend on
-            // the managed Bitmap once it is created.
-            var bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(),
+            // GetHbitmap makes a GDI copy that WPF reads from; the BitmapSource depends on neither
+            // the managed Bitmap nor that copy once it is created, so the copy is deleted.
+            var hBitmap = bitmap.GetHbitmap();
+            var bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
                 IntPtr.Zero,
                 Int32Rect.Empty,
                 BitmapSizeOptions.FromEmptyOptions());
+            NativeWindowHelper.DeleteObject(hBitmap);
             var brush = new ImageBrush(bitmapSource);
             // Frozen brushes are read-only and can be shared across elements and threads, which
             // these static brushes are.

@@ -23,6 +23,11 @@ namespace CyvaVio.Desktop.SDK.UI
 		// This handler is called only when the element is in a document tree.
 		private void OnLoaded( object sender, EventArgs e )
 		{
+			// A control loaded again drops its handler on the window it had before.
+			if( _parentWindow != null )
+			{
+				_parentWindow.StateChanged -= OnWindowStateChanged;
+			}
 			_parentWindow = Window.GetWindow( this );
 			if( _parentWindow != null )
 			{

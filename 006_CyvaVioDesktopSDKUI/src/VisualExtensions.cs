@@ -17,8 +17,10 @@ namespace CyvaVio.Desktop.SDK.UI
             {
                 return source.CompositionTarget.TransformToDevice;
             }
-            var tempSource = new HwndSource(new HwndSourceParameters());
-            return tempSource.CompositionTarget.TransformToDevice;
+            using (var tempSource = new HwndSource(new HwndSourceParameters()))
+            {
+                return tempSource.CompositionTarget.TransformToDevice;
+            }
         }
 
         public static Point PixelsToDips(this Visual visual, Point pt)

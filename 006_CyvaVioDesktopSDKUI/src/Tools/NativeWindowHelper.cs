@@ -6,7 +6,7 @@ using System.Windows.Interop;
 namespace CyvaVio.Desktop.SDK.UI.Tools
 {
     /// <summary>
-    /// user32 calls for dialogs owned by a native window.
+    /// user32 calls for dialogs owned by a native window, and the gdi32 call that frees a GDI bitmap.
     /// </summary>
     internal static class NativeWindowHelper
     {
@@ -31,6 +31,10 @@ namespace CyvaVio.Desktop.SDK.UI.Tools
         [DllImport("user32.dll")]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool EnableWindow(IntPtr hwnd, [MarshalAs(UnmanagedType.Bool)] bool enable);
+
+        [DllImport("gdi32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        public static extern bool DeleteObject(IntPtr hObject);
 
         /// <summary>
         /// The top-level window that holds hwnd, or IntPtr.Zero when there is none.
