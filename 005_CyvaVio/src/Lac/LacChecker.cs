@@ -400,10 +400,17 @@ namespace CyvaVio.Lac
 
             // get concatenated products file
             string productsPath = Path.Combine(g_lacDirectory, "products.xml");
-            // Throws if the LAC folder itself does not exist, since GetDirectories is called
-            // before any check.
+            // A LAC folder that does not exist counts as no LAC folder.
             if (!File.Exists(productsPath))
             {
+                if (!Directory.Exists(g_lacDirectory))
+                {
+                    _log.Log(LogSeverity.Error, SourceName, string.Format("No LAC folder found (check duration is {0} ms).", (DateTime.Now - timeRef).TotalMilliseconds));
+                    if (ConsoleOutput)
+                        Console.ResetColor();
+                    return 1;
+                }
+
                 // valid if there were no product (maybe bootstrap cleared before to write anything)
                 if (Directory.GetDirectories(g_lacDirectory).Count() == 0)
                 {
