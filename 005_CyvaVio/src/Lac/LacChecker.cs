@@ -363,9 +363,8 @@ namespace CyvaVio.Lac
                 g_cacheDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CyvaVio");
                 _log.Log(LogSeverity.Info, SourceName, string.Format("Looking for cache folder in '{0}'.", g_cacheDirectory));
 
-                // Prefers the "TRD7" cache and falls back to "TRD 6" without checking that it
-                // exists; GetDirectories then throws if it does not, and that exception is not
-                // caught here.
+                // Prefers the "TRD7" cache and falls back to "TRD 6"; when that does not exist
+                // either, no LAC folder is found.
                 if (Directory.Exists(Path.Combine(g_cacheDirectory, "TRD7")))
                 {
                     g_cacheDirectory = Path.Combine(Path.Combine(g_cacheDirectory, "TRD7"), "Cache");
@@ -383,7 +382,7 @@ namespace CyvaVio.Lac
                 };
                 // The newest matching user folder by last write time is checked. OrderByDescending
                 // is deferred, so Count() and First() each enumerate the directories again.
-                var lacs = Directory.GetDirectories(g_cacheDirectory).Where(checkUserFolder).OrderByDescending(e => Directory.GetLastWriteTime(e));
+                var lacs = (Directory.Exists(g_cacheDirectory) ? Directory.GetDirectories(g_cacheDirectory) : new string[0]).Where(checkUserFolder).OrderByDescending(e => Directory.GetLastWriteTime(e));
 
                 //check and log for no lac directory
                 if (lacs.Count() == 0)
