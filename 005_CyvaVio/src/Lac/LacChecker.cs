@@ -442,7 +442,7 @@ namespace CyvaVio.Lac
 
                 // browse products
                 foreach (XElement productElt in products)
-                    correct = correct && ShowProduct(productElt);
+                    correct &= ShowProduct(productElt);
 
                 if (ConsoleOutput)
                     Console.WriteLine();
