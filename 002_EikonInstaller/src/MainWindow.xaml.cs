@@ -61,13 +61,21 @@ namespace EikonInstaller
             {
                 // Progress calls from this worker go through Dispatcher.Invoke, so the worker
                 // waits for each update while ShowDialog keeps the UI thread pumping messages.
-                exitCode = install.Execute(this);                                        
+                try
+                {
+                    exitCode = install.Execute(this);
+                }
+                catch (Exception)
+                {
+                    // Shows the Exit button, so the window can still be closed; -2 is the installer's Error code.
+                    exitCode = -2;
+                    FinishExecution(exitCode);
+                }
             });
 
             this.ShowDialog();
 
-            // Waiting here makes sure exitCode has been written before the caller reads it. An
-            // exception thrown by the worker surfaces here wrapped in an AggregateException.
+            // Waiting here makes sure exitCode has been written before the caller reads it.
             Task.WaitAll(taskRunningWorkflow);
         }
 
@@ -78,7 +86,15 @@ namespace EikonInstaller
             // Running this in a separated thread to enable progress bar for updating the status
             var taskRunningWorkflow = Task.Factory.StartNew(() =>
             {
-                exitCode = install.ExtractFile(this);
+                try
+                {
+                    exitCode = install.ExtractFile(this);
+                }
+                catch (Exception)
+                {
+                    exitCode = -2;
+                    FinishExecution(exitCode);
+                }
             });
 
             this.ShowDialog();
