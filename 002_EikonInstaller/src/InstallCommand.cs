@@ -528,8 +528,11 @@ namespace EikonInstaller
                 startInfo.CreateNoWindow = true;
                 startInfo.UseShellExecute = false;
                 EDMprocess = Process.Start(startInfo);
+                EDMprocess.BeginOutputReadLine();
+                EDMprocess.BeginErrorReadLine();
                 EDMprocess.WaitForExit();
                 retVal = EDMprocess.ExitCode;
+                EDMprocess.Dispose();
                 logFileWriter.WriteLine("{0}\tEikon Deployment Manager return code {1}", DateTime.Now.ToString(dateTimeFormat), retVal);
             }
             catch (Exception e)
