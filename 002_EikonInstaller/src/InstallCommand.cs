@@ -625,7 +625,13 @@ namespace EikonInstaller
                 Task.WaitAll(extractingTask);
 
                 if (!isextractcompleted)
+                {
                     logFileWriter.WriteLine("{0}\tEikon Installer could not extract file.", DateTime.Now.ToString(dateTimeFormat));
+                    this.installPage.SetProgressText("Extraction failed.");
+                    this.installPage.FinishExecution(ExtractEIKError);
+                    logFileWriter.Dispose();
+                    return ExtractEIKError;
+                }
             }
             catch (Exception e)
             {
