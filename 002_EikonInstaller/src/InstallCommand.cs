@@ -488,6 +488,8 @@ namespace EikonInstaller
             if (Utilities.uncompress7zip(eikonDMeikPath, ExtractedPath) == false)
             {
                 logFileWriter.WriteLine("{0}\tError while extracting EikonDM.eik", DateTime.Now.ToString(dateTimeFormat));
+                installPage.SetProgressText("Extraction failed.");
+                installPage.FinishExecution(ExtractEIKError);
                 return ExtractEIKError;
             }
 
