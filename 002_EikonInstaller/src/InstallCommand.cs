@@ -27,7 +27,7 @@ namespace EikonInstaller
         private readonly int DownloadFailed = -301;
 
         bool shouldContinue = true;
-        string dateTimeFormat = "yyyy-MM-dd hh:mm:ss";
+        string dateTimeFormat = "yyyy-MM-dd HH:mm:ss";
         DownloadManager dlManager = new DownloadManager((IUpdaterLogger)null);
         DownloadManager dlManager2 = new DownloadManager((IUpdaterLogger)null);
 
