@@ -38,6 +38,9 @@ namespace EikonInstaller {
                 }
                 catch (Exception)
                 {
+                    // A switch that cannot be handled ends the run with the installer's Error code.
+                    Termninate(-2);
+                    return;
                 }
                 theEI.EikonDMparam = paramforEikonDM;
                 if (theEI.IsHelpPage)
