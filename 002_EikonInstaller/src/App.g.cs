@@ -348,7 +348,7 @@ namespace EikonInstaller {
                     WebClient wc = new WebClient();
                     string result = wc.DownloadString(filepath);
 
-                    arr = result.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+                    arr = result.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
                 }
                 else
                 {
