@@ -154,7 +154,10 @@ namespace EikonInstaller {
                 else if (currentParam.StartsWith("@", StringComparison.OrdinalIgnoreCase))
                 {
                     string[] arrs = null;
-                    loadConfigini(currentParam, ref arrs, theEI, ref paramforEikonDM);                   
+                    if (!loadConfigini(currentParam, ref arrs, theEI, ref paramforEikonDM))
+                    {
+                        throw new IOException("Could not read the switches from " + currentParam);
+                    }
 
                 }
                 else if (currentParam.StartsWith("_webStartPath", StringComparison.OrdinalIgnoreCase))
