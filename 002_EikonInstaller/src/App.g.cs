@@ -198,7 +198,7 @@ namespace EikonInstaller {
                     {
                         try
                         {
-                            if (File.GetAttributes(theEI.InstallWorkflowPath) == FileAttributes.Directory)
+                            if (File.GetAttributes(theEI.InstallWorkflowPath).HasFlag(FileAttributes.Directory))
                             {
                                 theEI.WebstartPath = theEI.InstallWorkflowPath;
                                 string[] direct_workflowpath = Directory.GetFiles(theEI.WebstartPath, "DirectWorkflow.xml", SearchOption.TopDirectoryOnly);
