@@ -112,7 +112,7 @@ namespace EikonInstaller {
             {
                 if (cmdLines[i].StartsWith("/COMMAND", StringComparison.OrdinalIgnoreCase))
                 {
-                    cmdLines[i] = cmdLines[i].Replace("/COMMAND=", "");
+                    cmdLines[i] = System.Text.RegularExpressions.Regex.Replace(cmdLines[i], "/COMMAND=", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 }
                 var currentParam = cmdLines[i].Trim();
                 if (currentParam.Equals("/help", StringComparison.OrdinalIgnoreCase) || currentParam.Equals("/?", StringComparison.OrdinalIgnoreCase) || currentParam.Equals("/h", StringComparison.OrdinalIgnoreCase) || currentParam.Equals("-help", StringComparison.OrdinalIgnoreCase) || currentParam.Equals("-?", StringComparison.OrdinalIgnoreCase) || currentParam.Equals("-h", StringComparison.OrdinalIgnoreCase))
