@@ -38,6 +38,9 @@ namespace EikonInstaller {
                 }
                 catch (Exception)
                 {
+                    // A switch that cannot be handled ends the run with the installer's Error code.
+                    Termninate(-2);
+                    return;
                 }
                 theEI.EikonDMparam = paramforEikonDM;
                 if (theEI.IsHelpPage)
@@ -109,7 +112,7 @@ namespace EikonInstaller {
             {
                 if (cmdLines[i].StartsWith("/COMMAND", StringComparison.OrdinalIgnoreCase))
                 {
-                    cmdLines[i] = cmdLines[i].Replace("/COMMAND=", "");
+                    cmdLines[i] = System.Text.RegularExpressions.Regex.Replace(cmdLines[i], "/COMMAND=", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 }
                 var currentParam = cmdLines[i].Trim();
                 if (currentParam.Equals("/help", StringComparison.OrdinalIgnoreCase) || currentParam.Equals("/?", StringComparison.OrdinalIgnoreCase) || currentParam.Equals("/h", StringComparison.OrdinalIgnoreCase) || currentParam.Equals("-help", StringComparison.OrdinalIgnoreCase) || currentParam.Equals("-?", StringComparison.OrdinalIgnoreCase) || currentParam.Equals("-h", StringComparison.OrdinalIgnoreCase))
@@ -151,7 +154,10 @@ namespace EikonInstaller {
                 else if (currentParam.StartsWith("@", StringComparison.OrdinalIgnoreCase))
                 {
                     string[] arrs = null;
-                    loadConfigini(currentParam, ref arrs, theEI, ref paramforEikonDM);                   
+                    if (!loadConfigini(currentParam, ref arrs, theEI, ref paramforEikonDM))
+                    {
+                        throw new IOException("Could not read the switches from " + currentParam);
+                    }
 
                 }
                 else if (currentParam.StartsWith("_webStartPath", StringComparison.OrdinalIgnoreCase))
@@ -192,7 +198,7 @@ namespace EikonInstaller {
                     {
                         try
                         {
-                            if (File.GetAttributes(theEI.InstallWorkflowPath) == FileAttributes.Directory)
+                            if (File.GetAttributes(theEI.InstallWorkflowPath).HasFlag(FileAttributes.Directory))
                             {
                                 theEI.WebstartPath = theEI.InstallWorkflowPath;
                                 string[] direct_workflowpath = Directory.GetFiles(theEI.WebstartPath, "DirectWorkflow.xml", SearchOption.TopDirectoryOnly);
@@ -345,7 +351,7 @@ namespace EikonInstaller {
                     WebClient wc = new WebClient();
                     string result = wc.DownloadString(filepath);
 
-                    arr = result.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+                    arr = result.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
                 }
                 else
                 {

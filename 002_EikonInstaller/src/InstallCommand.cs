@@ -27,7 +27,7 @@ namespace EikonInstaller
         private readonly int DownloadFailed = -301;
 
         bool shouldContinue = true;
-        string dateTimeFormat = "yyyy-MM-dd hh:mm:ss";
+        string dateTimeFormat = "yyyy-MM-dd HH:mm:ss";
         DownloadManager dlManager = new DownloadManager((IUpdaterLogger)null);
         DownloadManager dlManager2 = new DownloadManager((IUpdaterLogger)null);
 
@@ -488,6 +488,8 @@ namespace EikonInstaller
             if (Utilities.uncompress7zip(eikonDMeikPath, ExtractedPath) == false)
             {
                 logFileWriter.WriteLine("{0}\tError while extracting EikonDM.eik", DateTime.Now.ToString(dateTimeFormat));
+                installPage.SetProgressText("Extraction failed.");
+                installPage.FinishExecution(ExtractEIKError);
                 return ExtractEIKError;
             }
 
@@ -528,8 +530,11 @@ namespace EikonInstaller
                 startInfo.CreateNoWindow = true;
                 startInfo.UseShellExecute = false;
                 EDMprocess = Process.Start(startInfo);
+                EDMprocess.BeginOutputReadLine();
+                EDMprocess.BeginErrorReadLine();
                 EDMprocess.WaitForExit();
                 retVal = EDMprocess.ExitCode;
+                EDMprocess.Dispose();
                 logFileWriter.WriteLine("{0}\tEikon Deployment Manager return code {1}", DateTime.Now.ToString(dateTimeFormat), retVal);
             }
             catch (Exception e)
@@ -622,7 +627,13 @@ namespace EikonInstaller
                 Task.WaitAll(extractingTask);
 
                 if (!isextractcompleted)
+                {
                     logFileWriter.WriteLine("{0}\tEikon Installer could not extract file.", DateTime.Now.ToString(dateTimeFormat));
+                    this.installPage.SetProgressText("Extraction failed.");
+                    this.installPage.FinishExecution(ExtractEIKError);
+                    logFileWriter.Dispose();
+                    return ExtractEIKError;
+                }
             }
             catch (Exception e)
             {
