@@ -169,5 +169,56 @@ namespace Tests.EikonUpdater
 
             Assert.Equal("Completed", Run(manager, new List<string>()));
         }
+
+        [Fact]
+        public void CancelWhileABatchRunsEndsItAsStoppedAndStopsItsProgress()
+        {
+            AddFile("slow.bin", 1000);
+            var manager = new DownloadManager();
+            manager.Add("s.bin", _server.Url + "slow.bin", _folder);
+            var events = new List<string>();
+            manager.DownloadStopped += (s, e) => { lock (events) events.Add("Stopped"); };
+            manager.DownloadProgress += (s, e) => { lock (events) events.Add("Progress"); };
+            manager.Start();
+            Thread.Sleep(300);
+
+            manager.Cancel();
+            Thread.Sleep(1500);
+
+            lock (events) Assert.Equal(new[] { "Stopped" }, events);
+        }
+
+        [Fact]
+        public void ADownloadWithoutALoggerCompletes()
+        {
+            var body = AddFile("f.bin", 1000);
+            var download = new Download();
+            download.Init(new Download.ItemInfo { FileName = "f.bin", Url = _server.Url + "f.bin", PathToSave = _folder });
+            var ended = new ManualResetEvent(false);
+            download.RequestCompleted += (s, e) => ended.Set();
+
+            download.Start();
+
+            Assert.True(ended.WaitOne(30000), "the download never completed");
+            Assert.Equal(body, File.ReadAllBytes(Path.Combine(_folder, "f.bin")));
+        }
+
+        [Fact]
+        public void ACancelledDownloadStaysCancelledAndRaisesNoEvent()
+        {
+            AddFile("slow.bin", 1000);
+            var download = new Download();
+            download.Init(new Download.ItemInfo { FileName = "s.bin", Url = _server.Url + "slow.bin", PathToSave = _folder });
+            var ended = new ManualResetEvent(false);
+            download.RequestCompleted += (s, e) => ended.Set();
+            download.RequestError += (s, e) => ended.Set();
+            download.Start();
+            Thread.Sleep(300);
+
+            download.Cancel();
+
+            Assert.False(ended.WaitOne(2500), "the cancelled download raised an end event");
+            Assert.Equal(DownloadState.Cancelled, download.State);
+        }
     }
 }

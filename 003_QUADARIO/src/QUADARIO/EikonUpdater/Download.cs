@@ -225,7 +225,7 @@ namespace QUADARIO.EikonUpdater
 
         public Download(EikonUpdaterLogger a_logger = null)
         {
-            this._logger = a_logger;
+            this._logger = a_logger ?? new EikonUpdaterLogger(null);
         }
 
         public void Init(ItemInfo info)
@@ -567,6 +567,12 @@ namespace QUADARIO.EikonUpdater
                 if (m_outputStream != null)
                 {
                     m_outputStream.Close();
+                }
+
+                // Cancel aborts the thread; the download stays Cancelled and raises no event.
+                if (m_state == DownloadState.Cancelled)
+                {
+                    return;
                 }
 
                 _logger.Debug(String.Format("[Download] Exception :{0}", e.Message));

@@ -1110,6 +1110,12 @@ namespace QUADARIO.EikonUpdater
                 }
             }
 
+            // A running batch ends as Stopped, which also stops its timers.
+            if (m_timer.Enabled)
+            {
+                FireDownloadStopped();
+            }
+
             // Clearing the list after cancelling drops all state. Later result queries return
             // empty lists and error code 0.
             m_downloadList.Clear();
