@@ -29,7 +29,8 @@ namespace Tests.EikonUpdater
             if (Directory.Exists(_folder)) Directory.Delete(_folder, true);
         }
 
-        // Serves the named file, honouring a "bytes=from-to" range; "slow" files wait a moment first.
+        // Serves the named file, honouring a "bytes=from-to" range; "slow" files wait a moment first,
+        // "plain" files advertise no ranges and "broken" files fail each ranged request.
         private void ServeFile(HttpListenerContext context)
         {
             string name = context.Request.Url.AbsolutePath.Trim('/');
@@ -45,12 +46,17 @@ namespace Tests.EikonUpdater
             if (range != null)
             {
                 lock (_ranges) _ranges.Add(range);
+                if (name.StartsWith("broken"))
+                {
+                    context.Response.StatusCode = 500;
+                    return;
+                }
                 var parts = range.Substring("bytes=".Length).Split('-');
                 from = long.Parse(parts[0]);
                 to = Math.Min(to, long.Parse(parts[1]));
                 context.Response.StatusCode = 206;
             }
-            context.Response.AddHeader("Accept-Ranges", "bytes");
+            if (!name.StartsWith("plain")) context.Response.AddHeader("Accept-Ranges", "bytes");
             context.Response.ContentLength64 = to - from + 1;
             context.Response.OutputStream.Write(body, (int)from, (int)(to - from + 1));
         }
@@ -139,6 +145,39 @@ namespace Tests.EikonUpdater
             // The finished file named in the metadata is taken as it is; no byte range is fetched again.
             Assert.Empty(_ranges);
             Assert.Equal(body, File.ReadAllBytes(Path.Combine(_folder, "r.bin")));
+        }
+
+        [Fact]
+        public void ASavedResumePositionIsNotUsedWhenTheServerHasNoRanges()
+        {
+            var body = AddFile("plain.bin", 5000);
+            string temp = Path.Combine(_folder, "p.bin.EikonUpdater");
+            string metadata = Path.Combine(_folder, "checkupdate_metadata.json");
+            Directory.CreateDirectory(_folder);
+            File.WriteAllBytes(temp, body.Take(1000).ToArray());
+            File.WriteAllText(metadata, "{\"items\":[{\"url\":\"" + _server.Url + "plain.bin\",\"path\":\"" + temp + "\",\"sp\":1000,\"ep\":5000}]}");
+            var manager = new DownloadManager();
+            manager.UseResume(metadata);
+            manager.Add(new DownloadManager.FileDownloadInfo { FileName = "p.bin", Url = _server.Url + "plain.bin", PathToSave = _folder, Checksum = Hex(MD5.Create(), body) });
+
+            Assert.Equal("Completed", Run(manager, new List<string>()));
+
+            Assert.Equal(body, File.ReadAllBytes(Path.Combine(_folder, "p.bin")));
+        }
+
+        [Fact]
+        public void AFailedRangedRequestStopsTheBatchAndReleasesTheTempFile()
+        {
+            AddFile("broken.bin", 5000);
+            var manager = new DownloadManager();
+            manager.UseResume(Path.Combine(_folder, "checkupdate_metadata.json"));
+            manager.Add("b.bin", _server.Url + "broken.bin", _folder);
+
+            Assert.Equal("Stopped", Run(manager, new List<string>()));
+
+            using (new FileStream(Path.Combine(_folder, "b.bin.EikonUpdater"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+            }
         }
 
         [Fact]

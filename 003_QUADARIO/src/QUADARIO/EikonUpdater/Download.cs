@@ -443,6 +443,7 @@ namespace QUADARIO.EikonUpdater
 
                     if (!GetFileInfoWithRanges(URL, m_startPosition, m_endPosition, out stream))
                     {
+                        m_outputStream.Close();
                         FireRequestError();
                         return;
                     }
@@ -462,6 +463,8 @@ namespace QUADARIO.EikonUpdater
                     }
 
                     m_outputStream = new FileStream(tempFile, FileMode.Create, FileAccess.Write);
+                    // The whole body is written to a new file, so a saved resume position no longer applies.
+                    m_startPosition = 0;
 
                     if (m_fileSize > 0)
                     {
