@@ -55,13 +55,15 @@ namespace Tests.EikonUpdater
             Assert.Equal(eikonDM, File.ReadAllBytes(Path.Combine(_folder, "EikonDM.eik")));
         }
 
-        [Fact]
-        public void DownloadPackageDownloadsTheListedPackagesIntoTheFolder()
+        [Theory]
+        [InlineData("PROD", "EMEA1")]
+        [InlineData(null, null)]   // the default hosts
+        public void DownloadPackageDownloadsTheListedPackagesIntoTheFolder(string platform, string region)
         {
             AddPackage("core32.eik", "CORE", "EIKON4.1", "4.1.0", "x86");
             AddPackage("core64.eik", "CORE", "EIKON4.1", "4.1.0", "x64");
             var manager = Manager(Server.Url);
-            var info = new DownloadManager.DownloadInfo { Platform = "PROD", Region = "EMEA1", Product = "EIKON32" };
+            var info = new DownloadManager.DownloadInfo { Platform = platform, Region = region, Product = "EIKON32" };
 
             Assert.Equal("Completed", RunBatch(manager, () => manager.DownloadPackage(info, false, _folder)));
 

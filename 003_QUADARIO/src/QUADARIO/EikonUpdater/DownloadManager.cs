@@ -556,7 +556,7 @@ namespace QUADARIO.EikonUpdater
         private bool GetNetworkType(string platform, out bool isInternet)
         {
             string url;
-            switch (platform.ToUpper())
+            switch ((platform ?? string.Empty).ToUpper())
             {
                 case "ALPHA":
                     url = "https://heartbeat.qa.ciam.example/network.xml";
