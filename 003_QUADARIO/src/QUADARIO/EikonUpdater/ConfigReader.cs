@@ -85,9 +85,9 @@ namespace QUADARIO.EikonUpdater
             // null and the loop would throw.
             foreach (ProductVersion p in m_version)
             {
-                // A Version with no Add-ons element may leave Addons null. Names are listed in
-                // file order with duplicates kept.
-                foreach (ProductVersionAddonsAddon addon in p.Addons)
+                // A Version with no Add-ons element may leave Addons null; it lists nothing. Names
+                // are listed in file order with duplicates kept.
+                foreach (ProductVersionAddonsAddon addon in p.Addons ?? new List<ProductVersionAddonsAddon>())
                 {
                     addonList.Add(addon.Value);
                 }
