@@ -127,11 +127,11 @@ namespace QUADARIO.EikonUpdater
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(EikonRootXML));
-                StreamReader reader = new StreamReader(path);
-                EikonRootXML eikonRootXml = (EikonRootXML)serializer.Deserialize(reader);
-                // A deserialize exception skips Close and leaves the file handle open until
-                // finalization.
-                reader.Close();
+                EikonRootXML eikonRootXml;
+                using (StreamReader reader = new StreamReader(path))
+                {
+                    eikonRootXml = (EikonRootXML)serializer.Deserialize(reader);
+                }
                 // Any exception here leaves the properties from earlier lines in place, so a
                 // partial set is possible.
                 m_configMap.Add(PropertyType.CURRENT_EIKON_VERSION, eikonRootXml.CurrentVersion);
@@ -158,9 +158,11 @@ namespace QUADARIO.EikonUpdater
             {
                 string filePath = m_configMap[PropertyType.EIKON_XML_LOCATION];
                 XmlSerializer serializer = new XmlSerializer(typeof(EikonXML));
-                StreamReader reader = new StreamReader(filePath);
-                EikonXML eikonXml = (EikonXML)serializer.Deserialize(reader);
-                reader.Close();
+                EikonXML eikonXml;
+                using (StreamReader reader = new StreamReader(filePath))
+                {
+                    eikonXml = (EikonXML)serializer.Deserialize(reader);
+                }
                 m_configMap.Add(PropertyType.PRODUCT_NAME, eikonXml.Name);
                 m_configMap.Add(PropertyType.CONFIG_MACHINE_FOLDER, eikonXml.ConfigMachineFolder);
                 m_configMap.Add(PropertyType.SETUP_CACHE_FOLDER, eikonXml.SetupCacheFolder);

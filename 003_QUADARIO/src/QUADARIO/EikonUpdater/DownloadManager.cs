@@ -1334,7 +1334,7 @@ namespace QUADARIO.EikonUpdater
                 }
                 catch (Exception e)
                 {
-                    _logger.Debug("[SaveMetadata] unable to update metadata", e.Message);
+                    _logger.Debug("[SaveMetadata] unable to update metadata. Error={0}", e.Message);
                 }
             }
         }

@@ -380,16 +380,13 @@ namespace QUADARIO.EikonUpdater
                                     if (eikonInfo.PendingInstallVersion.StringIdSet.SetEquals(updateListStringId))
                                     {
                                         _logger.Debug("These packages are already downloaded and pre-installed.");
+                                        _checkUpdateErrorCode = 5;
                                         if (CheckUpdateCompleted != null)
                                         {
                                             var args = new CheckUpdateEventArgs();
                                             args.canRollback = false;
                                             args.isNoUpdate = true;
                                             args.IsBackup = false;
-                                            // Code 5 is stored only when a CheckUpdateCompleted
-                                            // handler is attached; otherwise the code keeps
-                                            // whatever an earlier attempt set.
-                                            _checkUpdateErrorCode = 5;
                                             CheckUpdateCompleted(this, args);
                                         }
                                         return true;
