@@ -1254,7 +1254,8 @@ namespace QUADARIO.EikonUpdater
             // m_item counts finished downloads, both completed and failed, since the last Cleanup or Cancel.
             // The batch ends when it reaches the list size, so every Download must raise exactly
             // one of RequestCompleted or RequestError.
-            m_item++;
+            // Each download raises it on its own thread, so the count is advanced atomically.
+            int item = System.Threading.Interlocked.Increment(ref m_item);
 
             if (m_useResumeMode)
             {
@@ -1263,7 +1264,7 @@ namespace QUADARIO.EikonUpdater
 
             // Reaching the count does not mean success. Errors also advance m_item, so
             // AllCompleted decides between the Completed and Stopped events.
-            if (m_item == m_downloadList.Count)
+            if (item == m_downloadList.Count)
             {
                 if (AllCompleted())
                 {
@@ -1280,9 +1281,9 @@ namespace QUADARIO.EikonUpdater
         {
             // A failed download counts toward the batch total the same way as a completed one.
             // When the last one fails, the batch ends as Stopped without saving metadata.
-            m_item++;
+            int item = System.Threading.Interlocked.Increment(ref m_item);
 
-            if (m_item == m_downloadList.Count)
+            if (item == m_downloadList.Count)
             {
                 FireDownloadStopped();
             }
