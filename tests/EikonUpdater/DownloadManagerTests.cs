@@ -29,7 +29,8 @@ namespace Tests.EikonUpdater
             if (Directory.Exists(_folder)) Directory.Delete(_folder, true);
         }
 
-        // Serves the named file, honouring a "bytes=from-to" range; "slow" files wait a moment first.
+        // Serves the named file, honouring a "bytes=from-to" range; "slow" files wait a moment first,
+        // "plain" files advertise no ranges and "broken" files fail each ranged request.
         private void ServeFile(HttpListenerContext context)
         {
             string name = context.Request.Url.AbsolutePath.Trim('/');
@@ -45,12 +46,17 @@ namespace Tests.EikonUpdater
             if (range != null)
             {
                 lock (_ranges) _ranges.Add(range);
+                if (name.StartsWith("broken"))
+                {
+                    context.Response.StatusCode = 500;
+                    return;
+                }
                 var parts = range.Substring("bytes=".Length).Split('-');
                 from = long.Parse(parts[0]);
                 to = Math.Min(to, long.Parse(parts[1]));
                 context.Response.StatusCode = 206;
             }
-            context.Response.AddHeader("Accept-Ranges", "bytes");
+            if (!name.StartsWith("plain")) context.Response.AddHeader("Accept-Ranges", "bytes");
             context.Response.ContentLength64 = to - from + 1;
             context.Response.OutputStream.Write(body, (int)from, (int)(to - from + 1));
         }
@@ -142,6 +148,39 @@ namespace Tests.EikonUpdater
         }
 
         [Fact]
+        public void ASavedResumePositionIsNotUsedWhenTheServerHasNoRanges()
+        {
+            var body = AddFile("plain.bin", 5000);
+            string temp = Path.Combine(_folder, "p.bin.EikonUpdater");
+            string metadata = Path.Combine(_folder, "checkupdate_metadata.json");
+            Directory.CreateDirectory(_folder);
+            File.WriteAllBytes(temp, body.Take(1000).ToArray());
+            File.WriteAllText(metadata, "{\"items\":[{\"url\":\"" + _server.Url + "plain.bin\",\"path\":\"" + temp + "\",\"sp\":1000,\"ep\":5000}]}");
+            var manager = new DownloadManager();
+            manager.UseResume(metadata);
+            manager.Add(new DownloadManager.FileDownloadInfo { FileName = "p.bin", Url = _server.Url + "plain.bin", PathToSave = _folder, Checksum = Hex(MD5.Create(), body) });
+
+            Assert.Equal("Completed", Run(manager, new List<string>()));
+
+            Assert.Equal(body, File.ReadAllBytes(Path.Combine(_folder, "p.bin")));
+        }
+
+        [Fact]
+        public void AFailedRangedRequestStopsTheBatchAndReleasesTheTempFile()
+        {
+            AddFile("broken.bin", 5000);
+            var manager = new DownloadManager();
+            manager.UseResume(Path.Combine(_folder, "checkupdate_metadata.json"));
+            manager.Add("b.bin", _server.Url + "broken.bin", _folder);
+
+            Assert.Equal("Stopped", Run(manager, new List<string>()));
+
+            using (new FileStream(Path.Combine(_folder, "b.bin.EikonUpdater"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+            }
+        }
+
+        [Fact]
         public void AThrottledDownloadTakesAtLeastSizeOverRate()
         {
             var body = AddFile("t.bin", 60000);
@@ -168,6 +207,57 @@ namespace Tests.EikonUpdater
             manager.Add("e.bin", _server.Url + "d.bin", _folder);
 
             Assert.Equal("Completed", Run(manager, new List<string>()));
+        }
+
+        [Fact]
+        public void CancelWhileABatchRunsEndsItAsStoppedAndStopsItsProgress()
+        {
+            AddFile("slow.bin", 1000);
+            var manager = new DownloadManager();
+            manager.Add("s.bin", _server.Url + "slow.bin", _folder);
+            var events = new List<string>();
+            manager.DownloadStopped += (s, e) => { lock (events) events.Add("Stopped"); };
+            manager.DownloadProgress += (s, e) => { lock (events) events.Add("Progress"); };
+            manager.Start();
+            Thread.Sleep(300);
+
+            manager.Cancel();
+            Thread.Sleep(1500);
+
+            lock (events) Assert.Equal(new[] { "Stopped" }, events);
+        }
+
+        [Fact]
+        public void ADownloadWithoutALoggerCompletes()
+        {
+            var body = AddFile("f.bin", 1000);
+            var download = new Download();
+            download.Init(new Download.ItemInfo { FileName = "f.bin", Url = _server.Url + "f.bin", PathToSave = _folder });
+            var ended = new ManualResetEvent(false);
+            download.RequestCompleted += (s, e) => ended.Set();
+
+            download.Start();
+
+            Assert.True(ended.WaitOne(30000), "the download never completed");
+            Assert.Equal(body, File.ReadAllBytes(Path.Combine(_folder, "f.bin")));
+        }
+
+        [Fact]
+        public void ACancelledDownloadStaysCancelledAndRaisesNoEvent()
+        {
+            AddFile("slow.bin", 1000);
+            var download = new Download();
+            download.Init(new Download.ItemInfo { FileName = "s.bin", Url = _server.Url + "slow.bin", PathToSave = _folder });
+            var ended = new ManualResetEvent(false);
+            download.RequestCompleted += (s, e) => ended.Set();
+            download.RequestError += (s, e) => ended.Set();
+            download.Start();
+            Thread.Sleep(300);
+
+            download.Cancel();
+
+            Assert.False(ended.WaitOne(2500), "the cancelled download raised an end event");
+            Assert.Equal(DownloadState.Cancelled, download.State);
         }
     }
 }

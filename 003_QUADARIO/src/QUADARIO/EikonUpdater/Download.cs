@@ -225,7 +225,7 @@ namespace QUADARIO.EikonUpdater
 
         public Download(EikonUpdaterLogger a_logger = null)
         {
-            this._logger = a_logger;
+            this._logger = a_logger ?? new EikonUpdaterLogger(null);
         }
 
         public void Init(ItemInfo info)
@@ -443,6 +443,7 @@ namespace QUADARIO.EikonUpdater
 
                     if (!GetFileInfoWithRanges(URL, m_startPosition, m_endPosition, out stream))
                     {
+                        m_outputStream.Close();
                         FireRequestError();
                         return;
                     }
@@ -462,6 +463,8 @@ namespace QUADARIO.EikonUpdater
                     }
 
                     m_outputStream = new FileStream(tempFile, FileMode.Create, FileAccess.Write);
+                    // The whole body is written to a new file, so a saved resume position no longer applies.
+                    m_startPosition = 0;
 
                     if (m_fileSize > 0)
                     {
@@ -567,6 +570,12 @@ namespace QUADARIO.EikonUpdater
                 if (m_outputStream != null)
                 {
                     m_outputStream.Close();
+                }
+
+                // Cancel aborts the thread; the download stays Cancelled and raises no event.
+                if (m_state == DownloadState.Cancelled)
+                {
+                    return;
                 }
 
                 _logger.Debug(String.Format("[Download] Exception :{0}", e.Message));

@@ -556,7 +556,7 @@ namespace QUADARIO.EikonUpdater
         private bool GetNetworkType(string platform, out bool isInternet)
         {
             string url;
-            switch (platform.ToUpper())
+            switch ((platform ?? string.Empty).ToUpper())
             {
                 case "ALPHA":
                     url = "https://heartbeat.qa.ciam.example/network.xml";
@@ -1110,6 +1110,12 @@ namespace QUADARIO.EikonUpdater
                 }
             }
 
+            // A running batch ends as Stopped, which also stops its timers.
+            if (m_timer.Enabled)
+            {
+                FireDownloadStopped();
+            }
+
             // Clearing the list after cancelling drops all state. Later result queries return
             // empty lists and error code 0.
             m_downloadList.Clear();
@@ -1248,7 +1254,8 @@ namespace QUADARIO.EikonUpdater
             // m_item counts finished downloads, both completed and failed, since the last Cleanup or Cancel.
             // The batch ends when it reaches the list size, so every Download must raise exactly
             // one of RequestCompleted or RequestError.
-            m_item++;
+            // Each download raises it on its own thread, so the count is advanced atomically.
+            int item = System.Threading.Interlocked.Increment(ref m_item);
 
             if (m_useResumeMode)
             {
@@ -1257,7 +1264,7 @@ namespace QUADARIO.EikonUpdater
 
             // Reaching the count does not mean success. Errors also advance m_item, so
             // AllCompleted decides between the Completed and Stopped events.
-            if (m_item == m_downloadList.Count)
+            if (item == m_downloadList.Count)
             {
                 if (AllCompleted())
                 {
@@ -1274,9 +1281,9 @@ namespace QUADARIO.EikonUpdater
         {
             // A failed download counts toward the batch total the same way as a completed one.
             // When the last one fails, the batch ends as Stopped without saving metadata.
-            m_item++;
+            int item = System.Threading.Interlocked.Increment(ref m_item);
 
-            if (m_item == m_downloadList.Count)
+            if (item == m_downloadList.Count)
             {
                 FireDownloadStopped();
             }
@@ -1328,7 +1335,7 @@ namespace QUADARIO.EikonUpdater
                 }
                 catch (Exception e)
                 {
-                    _logger.Debug("[SaveMetadata] unable to update metadata", e.Message);
+                    _logger.Debug("[SaveMetadata] unable to update metadata. Error={0}", e.Message);
                 }
             }
         }
