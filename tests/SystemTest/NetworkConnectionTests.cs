@@ -36,5 +36,25 @@ namespace Tests.SystemTest
                 listener.Stop();
             }
         }
+
+        [Fact]
+        public void Tcp_check_closes_its_connection()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                Assert.True(NetworkUtil.CheckTcpConnection("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+                using (var accepted = listener.AcceptSocket())
+                {
+                    accepted.ReceiveTimeout = 2000;
+                    Assert.Equal(0, accepted.Receive(new byte[1]));
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }

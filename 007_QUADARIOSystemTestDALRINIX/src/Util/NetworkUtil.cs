@@ -106,7 +106,8 @@ namespace QUADARIO.SystemTest.DALRINIX.Util
 
         /// <summary>
         /// Returns whether the connection completed within the timeout. A slow connect counts as a
-        /// failure, but the attempt itself is not cancelled.
+        /// failure, but the attempt itself is not cancelled. The client is closed once the attempt
+        /// has ended.
         /// </summary>
         public static System.Boolean CheckTcpConnection(string hostname, int port = 443, int timeoutSeconds = 5)
         {
@@ -126,11 +127,15 @@ namespace QUADARIO.SystemTest.DALRINIX.Util
             finally
             {
                 // EndConnect is called on a background task so the pending connect is completed
-                // without blocking the caller. Its outcome is ignored.
+                // without blocking the caller. Its outcome is ignored, and the client is closed.
                 Task.Factory.StartNew(() =>
                 {
                     if (client == null || result == null)
                     {
+                        if (client != null)
+                        {
+                            client.Close();
+                        }
                         return;
                     }
                     try
@@ -141,6 +146,7 @@ namespace QUADARIO.SystemTest.DALRINIX.Util
                     {
                         // ignored
                     }
+                    client.Close();
                 });
 
             }
