@@ -1,3 +1,4 @@
+using System;
 using QUADARIO.SystemTest;
 using QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteHardware;
 using QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteSoftware;
@@ -41,6 +42,12 @@ namespace Tests.SystemTest
             var language = new UserPreferredLanguage();
             language.Run();
             Assert.Equal("Supported Languages: English, French, German, Japanese, Simplified Chinese and Traditional Chinese.", language.Recommendation);
+        }
+
+        [Fact]
+        public void Chinese_China_and_Taiwan_are_supported_languages()
+        {
+            Assert.All(new ushort[] { 0x0804, 0x0404 }, id => Assert.True(Enum.IsDefined(typeof(DalrinixSupportedLanguageId), id)));
         }
 
         [Fact]

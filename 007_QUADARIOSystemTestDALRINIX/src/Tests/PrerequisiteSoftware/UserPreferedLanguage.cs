@@ -30,9 +30,10 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteSoftware
 
         protected override void GetValue()
         {
+            ushort localeId = 0;
             try
             {
-                var localeId = GetUserDefaultUILanguage();
+                localeId = GetUserDefaultUILanguage();
                 var myLanguage = ConvertFromLanguageId(localeId); 
                 // The description is set before the support check, so an unsupported language
                 // still shows its name.
@@ -41,7 +42,9 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteSoftware
             }
             catch (Exception)
             {
-                RawValue = "UILanguageNotSupported";
+                // A name lookup that throws for the id (e.g. a neutral one) leaves the support
+                // check to decide; without an id the language is not supported.
+                RawValue = IsLocaleSupportedByDalrinix(localeId) ? "UILanguageSupported" : "UILanguageNotSupported";
             }
      }
 
@@ -118,7 +121,9 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteSoftware
         GermanCh = 0x0807,
         JapaneseJp = 0x0411,
         ChineseSimplified = 0x0004,
+        ChineseCn = 0x0804,
         ChineseTraditional = 0x7c04,
+        ChineseTw = 0x0404,
         ChineseHk = 0x0c04,
         ChineseMo = 0x1404,
         ChineseSg = 0x1004
