@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using QUADARIO.SystemTest;
 using QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteHardware;
 using QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteSoftware;
@@ -48,6 +49,28 @@ namespace Tests.SystemTest
         public void Chinese_China_and_Taiwan_are_supported_languages()
         {
             Assert.All(new ushort[] { 0x0804, 0x0404 }, id => Assert.True(Enum.IsDefined(typeof(DalrinixSupportedLanguageId), id)));
+        }
+
+        [Fact]
+        public void Write_privilege_fails_for_a_folder_the_user_cannot_write_to()
+        {
+            // Root may write to any ordinary folder, so the read-only /proc stands for one without
+            // write access.
+            Environment.SetEnvironmentVariable("LOCALAPPDATA", Path.GetTempPath());
+            Environment.SetEnvironmentVariable("PROGRAMFILES", "/proc");
+            try
+            {
+                var test = new WritePrivilege();
+                test.Run();
+
+                Assert.Equal("NoPermission", test.ResultId);
+                Assert.Equal(TestStatus.Failed, test.Status);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LOCALAPPDATA", null);
+                Environment.SetEnvironmentVariable("PROGRAMFILES", null);
+            }
         }
 
         [Fact]

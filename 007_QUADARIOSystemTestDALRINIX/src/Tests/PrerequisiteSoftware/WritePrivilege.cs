@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Security;
 using System.Security.Permissions;
@@ -58,10 +59,12 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteSoftware
                     var perm = new FileIOPermission(FileIOPermissionAccess.Write, directoryDescription);
                     ps.AddPermission(perm);
 
-                    // This tests the code access permission granted to the AppDomain, not the
-                    // folder's file-system ACL.
+                    // The code access permission granted to the AppDomain passes in full trust, so
+                    // the folder's file-system rights are tested by creating a file that is removed
+                    // on close.
                     if (ps.IsSubsetOf(AppDomain.CurrentDomain.PermissionSet))
-                        continue;
+                        using (File.Create(Path.Combine(directoryDescription, Path.GetRandomFileName()), 1, FileOptions.DeleteOnClose))
+                            continue;
 
                     permissionFailList.Add(directoryDescription);
                 }
@@ -75,6 +78,7 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteSoftware
 
             RawValue = "NoPermission";
             _resultDescription = "User has no write access to folders " + GetFolderNameString(permissionFailList);
+            CreateResultsList();
         }
 
         /// <summary>
@@ -126,7 +130,8 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteSoftware
                 null));
 
             // _resultDescription is still null when this runs from the constructor, so this result
-            // is registered with no description.
+            // is registered with no description; GetValue registers it again with the failing
+            // folders.
             AddTestResult(new TestResult("NoPermission", // TestResultId
                 "DALRINIX.WritePrivilege.NoPermission", //ResultTitle
                 TestStatus.Failed, // TestStatus
