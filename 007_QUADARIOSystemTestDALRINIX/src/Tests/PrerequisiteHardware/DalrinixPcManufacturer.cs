@@ -26,10 +26,12 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteHardware
             {
                 // Only the first returned instance is used. With no instances, FirstOrDefault
                 // yields null, which the next line stores as "Unknown".
-                var result = new ManagementObjectSearcher("Select Manufacturer from Win32_ComputerSystem").Get()
-                                                                                                          .Cast<ManagementBaseObject>()
-                                                                                                          .Select(item => item["Manufacturer"].ToString())
-                                                                                                          .FirstOrDefault();
+                string result;
+                using (var searcher = new ManagementObjectSearcher("Select Manufacturer from Win32_ComputerSystem"))
+                using (var items = searcher.Get())
+                    result = items.Cast<ManagementBaseObject>()
+                                  .Select(item => item["Manufacturer"].ToString())
+                                  .FirstOrDefault();
 
                 SetVariable("pcManufacturer", string.IsNullOrEmpty(result) ? "Unknown" : result);
             }

@@ -26,10 +26,12 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteHardware
             {
                 // A null Model property makes ToString throw, and the catch block then reports it
                 // as a data-retrieval error.
-                var result = new ManagementObjectSearcher("Select Model from Win32_ComputerSystem").Get()
-                                                                                                    .Cast<ManagementBaseObject>()
-                                                                                                    .Select(item => item["Model"].ToString())
-                                                                                                    .FirstOrDefault();
+                string result;
+                using (var searcher = new ManagementObjectSearcher("Select Model from Win32_ComputerSystem"))
+                using (var items = searcher.Get())
+                    result = items.Cast<ManagementBaseObject>()
+                                  .Select(item => item["Model"].ToString())
+                                  .FirstOrDefault();
 
                 SetVariable(PcModel, (string.IsNullOrEmpty(result)) ? "Unknown" : result);
             }
