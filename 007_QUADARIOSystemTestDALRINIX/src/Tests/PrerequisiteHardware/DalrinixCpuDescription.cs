@@ -28,11 +28,11 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteHardware
             RawValue = "default";
             try
             {
-                RegistryKey regKey = Registry.LocalMachine.OpenSubKey(processorPath, false);
                 // A missing key leaves regKey null and a missing value makes GetValue return null;
-                // either throws here and falls to the catch, so no separate null checks are
+                // either throws below and falls to the catch, so no separate null checks are
                 // needed.
-                SetVariable("cpudesc", regKey.GetValue("ProcessorNameString").ToString().Trim());
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(processorPath, false))
+                    SetVariable("cpudesc", regKey.GetValue("ProcessorNameString").ToString().Trim());
             }
             catch (Exception e)
             {

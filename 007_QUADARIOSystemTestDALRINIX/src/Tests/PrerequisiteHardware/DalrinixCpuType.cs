@@ -22,18 +22,20 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteHardware
         protected override void GetValue()
         {
             // Holds until the registry read succeeds; if the key is missing the method returns
-            // with this value and cpugen is never set.
-            RawValue = "default"; // Default CPU Family/Generation type.
+            // with this value, the same "Unknown" result as an exception, and cpugen is never set.
+            RawValue = "Unknown"; // Default CPU Family/Generation type.
 
             try
             {
                 // check the Processor
-                var processor = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\CentralProcessor\0", false);
-                if (processor == null) return;  // shouldn't be null
+                using (var processor = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DESCRIPTION\System\CentralProcessor\0", false))
+                {
+                    if (processor == null) return;  // shouldn't be null
 
-                // get values for CPU
-                _cpuInfo.Name = ((processor.GetValue("ProcessorNameString") as string) ?? string.Empty).Trim();
-                _cpuInfo.Manufacturer = ((processor.GetValue("VendorIdentifier") as string) ?? string.Empty).Trim();
+                    // get values for CPU
+                    _cpuInfo.Name = ((processor.GetValue("ProcessorNameString") as string) ?? string.Empty).Trim();
+                    _cpuInfo.Manufacturer = ((processor.GetValue("VendorIdentifier") as string) ?? string.Empty).Trim();
+                }
                 // The returned string must match a TestResultId added in CreateResultsList, since
                 // RawValue selects the result by id.
                 string value = IsCpuTypeMetCondition(_cpuInfo);
