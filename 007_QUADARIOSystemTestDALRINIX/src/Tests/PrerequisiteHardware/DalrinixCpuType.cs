@@ -107,7 +107,7 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteHardware
                 // The pattern is unanchored, so it also matches inside a longer token; "i7-4770K"
                 // and "i5-10400" both pass, while "i3-4130" and "i7-920" do not. The commas inside
                 // the brackets are literal characters.
-                if (Regex.IsMatch(cpuName, @"i[5,7]-[4-9][0-9]{1,}[a-z,A-Z]{0,3}", RegexOptions.IgnoreCase))
+                if (Regex.IsMatch(cpuName, @"i[5,7]-([4-9][0-9]{3}|1[0-9]{3,4})[a-z,A-Z]{0,3}", RegexOptions.IgnoreCase))
                 {
                     return "DALRINIXMinimumRequirement";
                 }
