@@ -104,7 +104,7 @@ namespace EikonDM.Utilities
                 var asmName = asm.GetName();
                 stream.Write( "\t" );
                 stream.WriteLine( "name '{0}', version '{1}', culture '{2}', processor '{3}', clrVersion '{4}', path '{5}'.",
-                    asmName.Name, asmName.Version, asmName.CultureInfo.Name, asmName.ProcessorArchitecture, Environment.Version, asm.Location );
+                    asmName.Name, asmName.Version, asmName.CultureInfo.Name, asmName.ProcessorArchitecture, Environment.Version, asm.IsDynamic ? string.Empty : asm.Location );
             }
             stream.WriteLine( "" );
             stream.WriteLine( "------------------------------------------------------------------------------" );
