@@ -125,10 +125,11 @@ namespace EikonDM.Utilities
                 // The dump path is set before the log is written, so the native module and the log
                 // share one name.
                 CPDump_SetDumpManagedFilePath(sLogFile);
-                var stream = new StreamWriter( sLogFile );
-                PrintLoadedAssemblies(stream);
-                stream.WriteLine( sError );
-                stream.Close();
+                using( var stream = new StreamWriter( sLogFile ) )
+                {
+                    PrintLoadedAssemblies(stream);
+                    stream.WriteLine( sError );
+                }
             }
             catch {}
         }
@@ -142,10 +143,11 @@ namespace EikonDM.Utilities
 
                 var sLogFile = NewLogFileName();
                 CPDump_SetDumpManagedFilePath(sLogFile);
-                var stream = new StreamWriter(sLogFile);
-                PrintLoadedAssemblies(stream);
-                stream.WriteLine( sErrorMsg );
-                stream.Close();
+                using (var stream = new StreamWriter(sLogFile))
+                {
+                    PrintLoadedAssemblies(stream);
+                    stream.WriteLine( sErrorMsg );
+                }
             }
             catch {}
         }
