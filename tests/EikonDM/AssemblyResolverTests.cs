@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Tests.EikonDM
 {
+    [Collection("EikonConfig")]
     public class AssemblyResolverTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "edm-" + Guid.NewGuid().ToString("N"));
@@ -107,6 +108,7 @@ namespace Tests.EikonDM
         }
     }
 
+    [Collection("EikonConfig")]
     public class EikonDMUpdaterTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "edm-" + Guid.NewGuid().ToString("N"));
