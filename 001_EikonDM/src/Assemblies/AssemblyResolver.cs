@@ -66,7 +66,7 @@ namespace EikonDM.Assemblies
 
             var eikonRootXmlPath = GetEikonRootXmlPath();
             _assemblyConfigurationPath = GetAssemblyConfigFilePath(eikonRootXmlPath);
-            if (!Path.IsPathRooted(_assemblyConfigurationPath))
+            if (!string.IsNullOrEmpty(_assemblyConfigurationPath) && !Path.IsPathRooted(_assemblyConfigurationPath))
             {
                 _assemblyConfigurationPath = Path.GetFullPath(Path.Combine(_assemblyTools.GetCurrentProcessDirectory(), _assemblyConfigurationPath));    
             }
