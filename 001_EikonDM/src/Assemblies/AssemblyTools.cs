@@ -75,7 +75,7 @@ namespace EikonDM.Assemblies
             var path = Environment.GetEnvironmentVariable("path");
             var deployPath = GetCurrentProcessDirectory();
             if (!string.IsNullOrEmpty(deployPath) && !string.IsNullOrEmpty(path) &&
-                !path.Contains(deployPath))
+                Array.IndexOf(path.Split(';'), deployPath) < 0)
             {
                 Environment.SetEnvironmentVariable("path", path + ";" + deployPath);
             }
