@@ -75,7 +75,8 @@ namespace EikonDM.Update
                     return assemblyConfigList;
                 }
 
-                while (++_retryCount < MaxRetryCount)
+                _retryCount = 0;
+                while (_retryCount++ < MaxRetryCount)
                 {
                     try
                     {
