@@ -104,7 +104,7 @@ namespace EikonDM.Utilities
                 var asmName = asm.GetName();
                 stream.Write( "\t" );
                 stream.WriteLine( "name '{0}', version '{1}', culture '{2}', processor '{3}', clrVersion '{4}', path '{5}'.",
-                    asmName.Name, asmName.Version, asmName.CultureInfo.Name, asmName.ProcessorArchitecture, Environment.Version, asm.Location );
+                    asmName.Name, asmName.Version, asmName.CultureInfo.Name, asmName.ProcessorArchitecture, Environment.Version, asm.IsDynamic ? string.Empty : asm.Location );
             }
             stream.WriteLine( "" );
             stream.WriteLine( "------------------------------------------------------------------------------" );
@@ -125,10 +125,11 @@ namespace EikonDM.Utilities
                 // The dump path is set before the log is written, so the native module and the log
                 // share one name.
                 CPDump_SetDumpManagedFilePath(sLogFile);
-                var stream = new StreamWriter( sLogFile );
-                PrintLoadedAssemblies(stream);
-                stream.WriteLine( sError );
-                stream.Close();
+                using( var stream = new StreamWriter( sLogFile ) )
+                {
+                    PrintLoadedAssemblies(stream);
+                    stream.WriteLine( sError );
+                }
             }
             catch {}
         }
@@ -142,10 +143,11 @@ namespace EikonDM.Utilities
 
                 var sLogFile = NewLogFileName();
                 CPDump_SetDumpManagedFilePath(sLogFile);
-                var stream = new StreamWriter(sLogFile);
-                PrintLoadedAssemblies(stream);
-                stream.WriteLine( sErrorMsg );
-                stream.Close();
+                using (var stream = new StreamWriter(sLogFile))
+                {
+                    PrintLoadedAssemblies(stream);
+                    stream.WriteLine( sErrorMsg );
+                }
             }
             catch {}
         }
