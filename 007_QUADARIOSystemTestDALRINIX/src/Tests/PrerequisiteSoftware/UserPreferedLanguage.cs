@@ -38,14 +38,13 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteSoftware
                 // The description is set before the support check, so an unsupported language
                 // still shows its name.
                 _defaultDescription = myLanguage;
-                RawValue = IsLocaleSupportedByDalrinix(localeId) ? "UILanguageSupported" : "UILanguageNotSupported";
             }
             catch (Exception)
             {
                 // A name lookup that throws for the id (e.g. a neutral one) leaves the support
                 // check to decide; without an id the language is not supported.
-                RawValue = IsLocaleSupportedByDalrinix(localeId) ? "UILanguageSupported" : "UILanguageNotSupported";
             }
+            RawValue = IsLocaleSupportedByDalrinix(localeId) ? "UILanguageSupported" : "UILanguageNotSupported";
      }
 
         /// <summary>
