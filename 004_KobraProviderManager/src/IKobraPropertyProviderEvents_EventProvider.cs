@@ -15,10 +15,8 @@ internal sealed partial class IKobraPropertyProviderEvents_EventProvider
 
 	private void Init()
 	{
-		Guid guid = new Guid(new byte[] { 87, 93, 84, 110, 43, 158, 135, 72, 157, 239, 28, 96, 115, 77, 53, 13 });
-		ComTypes.IConnectionPoint pCP;
-		((ComTypes.IConnectionPointContainer)m_wkConnectionPointContainer.Target).FindConnectionPoint(ref guid, out pCP);
-		m_ConnectionPoint = (ComTypes.IConnectionPoint)pCP;
+		Guid guid = typeof(IKobraPropertyProviderEvents).GUID;
+		((ComTypes.IConnectionPointContainer)m_wkConnectionPointContainer.Target).FindConnectionPoint(ref guid, out m_ConnectionPoint);
 		m_aEventSinkHelpers = new System.Collections.ArrayList();
 	}
 
