@@ -34,12 +34,12 @@ namespace EikonInstaller {
             {
                 try
                 {
-                    Boolean valid = AnalyseParameters(arrCommandLines, theEI, ref paramforEikonDM);
+                    AnalyseParameters(arrCommandLines, theEI, ref paramforEikonDM);
                 }
                 catch (Exception)
                 {
                     // A switch that cannot be handled ends the run with the installer's Error code.
-                    Termninate(-2);
+                    Terminate(-2);
                     return;
                 }
                 theEI.EikonDMparam = paramforEikonDM;
@@ -82,7 +82,7 @@ namespace EikonInstaller {
                     }
                 }
             }
-            Termninate(exitCode);
+            Terminate(exitCode);
 
         }
 
@@ -90,7 +90,7 @@ namespace EikonInstaller {
         /// Terminate the setup
         /// </summary>
         /// <param name="errorCode"></param>
-        private void Termninate(int errorCode)
+        private void Terminate(int errorCode)
         {
             if (Current != null)
             {
