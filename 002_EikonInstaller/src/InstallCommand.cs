@@ -28,8 +28,8 @@ namespace EikonInstaller
 
         bool shouldContinue = true;
         string dateTimeFormat = "yyyy-MM-dd HH:mm:ss";
-        DownloadManager dlManager = new DownloadManager((IUpdaterLogger)null);
-        DownloadManager dlManager2 = new DownloadManager((IUpdaterLogger)null);
+        DownloadManager dlManager = new DownloadManager(null);
+        DownloadManager dlManager2 = new DownloadManager(null);
 
         private AutoResetEvent autoEvent = new AutoResetEvent(false);
         string progressPercent = "";
@@ -110,9 +110,7 @@ namespace EikonInstaller
             string DMfileDir = "";
             bool isEikonDMdownloaded = false;
 
-            int totalSubStep = 1;
-            int subStepIndex = 1;
-            installPage.StartProcessing(totalSubStep, subStepIndex);
+            installPage.StartProcessing(1, 1);
 
             if (theEI.InstallWorkflowPath.StartsWith("http", StringComparison.OrdinalIgnoreCase))
             {
@@ -175,8 +173,6 @@ namespace EikonInstaller
             }
 
             // 2. Copy and Extract EikonDM.eik download 
-
-            string eikonDMeikDir = "";
 
             // 2.1 Not downloading
             if (!isEikonDMdownloaded)
@@ -314,9 +310,7 @@ namespace EikonInstaller
         {
             installPage.SetProgressText("Solneto Eikon is being installed...");
 
-            int totalSubStep = 1;
-            int subStepIndex = 1;
-            installPage.StartProcessing(totalSubStep, subStepIndex);
+            installPage.StartProcessing(1, 1);
 
             string eikonDMurl = "";
             string eikonDMfilename = "";
