@@ -477,8 +477,8 @@ namespace EikonInstaller
             string EDMlogParam = "";
             string ExtractedEikonDM = "";
             string ExtractedPath = "";
-            string whoami = Path.GetRandomFileName();
-            ExtractedPath = Path.Combine(Path.GetTempPath(), "EikonDM_" + whoami + "\\");
+            string randomName = Path.GetRandomFileName();
+            ExtractedPath = Path.Combine(Path.GetTempPath(), "EikonDM_" + randomName + "\\");
             if (Utilities.uncompress7zip(eikonDMeikPath, ExtractedPath) == false)
             {
                 logFileWriter.WriteLine("{0}\tError while extracting EikonDM.eik", DateTime.Now.ToString(dateTimeFormat));
