@@ -36,23 +36,23 @@ namespace EikonInstaller
         }
 
         /// <summary>
-        /// xPath is used as an attribute name, not an XPath expression. A missing attribute gives
-        /// "". A node without an attribute collection throws inside the try and also gives "".
+        /// A missing attribute gives "". A node without an attribute collection throws inside the
+        /// try and also gives "".
         /// </summary>
-        public static string getNodeAttribute(XmlNode xmlNode, string xPath)
+        public static string getNodeAttribute(XmlNode xmlNode, string attributeName)
         {
             string result = "";
 
             try
             {
-                if (xmlNode.Attributes[xPath] != null)
+                if (xmlNode.Attributes[attributeName] != null)
                 {
-                    result = xmlNode.Attributes[xPath].InnerText;
+                    result = xmlNode.Attributes[attributeName].InnerText;
                 }
 
                 return result;
             }
-            catch (Exception) // If there is no node named xPath, return empty.
+            catch (Exception) // If there is no node named attributeName, return empty.
             {
                 return string.Empty;
             }
