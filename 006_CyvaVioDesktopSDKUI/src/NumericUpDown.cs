@@ -28,13 +28,13 @@ namespace CyvaVio.Desktop.SDK.UI
         /// Increment, DecimalDigits and Format have no validation. Format is passed straight to
         /// decimal.ToString with the current culture.
         /// </summary>
-        public static readonly DependencyProperty IncrementProperty = DependencyProperty.Register("Increment", typeof(decimal), typeof(NumericUpDown), new FrameworkPropertyMetadata (1M));
-        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register("Maximum", typeof(decimal), typeof(NumericUpDown), new FrameworkPropertyMetadata(100M,  new PropertyChangedCallback(OnMinMaxChanged)));
-        public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register("Minimum", typeof(decimal), typeof(NumericUpDown), new FrameworkPropertyMetadata(0M, new PropertyChangedCallback(OnMinMaxChanged)));
+        public static readonly DependencyProperty IncrementProperty = DependencyProperty.Register("Increment", typeof(decimal), typeof(NumericUpDown), new FrameworkPropertyMetadata (DefaultIncrement));
+        public static readonly DependencyProperty MaximumProperty = DependencyProperty.Register("Maximum", typeof(decimal), typeof(NumericUpDown), new FrameworkPropertyMetadata(DefaultMaximum,  new PropertyChangedCallback(OnMinMaxChanged)));
+        public static readonly DependencyProperty MinimumProperty = DependencyProperty.Register("Minimum", typeof(decimal), typeof(NumericUpDown), new FrameworkPropertyMetadata(DefaultMinimum, new PropertyChangedCallback(OnMinMaxChanged)));
         public static readonly DependencyProperty PrefixSymbolProperty = DependencyProperty.Register("PrefixSymbol", typeof(string), typeof(NumericUpDown), new PropertyMetadata(string.Empty, new PropertyChangedCallback(HandlePrefixSymbolChanged)));
         public static readonly DependencyProperty SuffixSymbolProperty = DependencyProperty.Register("SuffixSymbol", typeof(string), typeof(NumericUpDown), new PropertyMetadata(string.Empty, new PropertyChangedCallback(HandleSuffixSymbolChanged)));
-        public static readonly DependencyProperty DecimalDigitsProperty = DependencyProperty.Register("DecimalDigits", typeof(int), typeof(NumericUpDown), new FrameworkPropertyMetadata(0));
-        public static readonly DependencyProperty FormatProperty = DependencyProperty.Register("Format", typeof(string), typeof(NumericUpDown), new FrameworkPropertyMetadata("G", new PropertyChangedCallback(OnFormatChanged)));
+        public static readonly DependencyProperty DecimalDigitsProperty = DependencyProperty.Register("DecimalDigits", typeof(int), typeof(NumericUpDown), new FrameworkPropertyMetadata(DefaultDecimalDigits));
+        public static readonly DependencyProperty FormatProperty = DependencyProperty.Register("Format", typeof(string), typeof(NumericUpDown), new FrameworkPropertyMetadata(DefaultFormat, new PropertyChangedCallback(OnFormatChanged)));
 
         public static readonly RoutedEvent ValueChangedEvent = EventManager.RegisterRoutedEvent("ValueChanged", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(NumericUpDown));
         public static readonly RoutedEvent MinimumChangedEvent = EventManager.RegisterRoutedEvent("MinimumChanged", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(NumericUpDown));
