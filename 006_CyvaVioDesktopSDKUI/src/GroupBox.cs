@@ -130,8 +130,8 @@ namespace CyvaVio.Desktop.SDK.UI
             {
                 if (delta > 0)
                 {
-                    bool cantScrollUp = scrollViewer.VerticalOffset > 0;
-                    if (cantScrollUp)
+                    bool canScrollUp = scrollViewer.VerticalOffset > 0;
+                    if (canScrollUp)
                     {
                         scrollViewer.LineUp();
                         scrolled = true;
@@ -139,8 +139,8 @@ namespace CyvaVio.Desktop.SDK.UI
                 }
                 else
                 {
-                    bool cantScrollDown = scrollViewer.VerticalOffset < scrollViewer.ExtentHeight - scrollViewer.ViewportHeight;
-                    if (cantScrollDown)
+                    bool canScrollDown = scrollViewer.VerticalOffset < scrollViewer.ExtentHeight - scrollViewer.ViewportHeight;
+                    if (canScrollDown)
                     {
                         scrollViewer.LineDown();
                         scrolled = true;
@@ -196,8 +196,7 @@ namespace CyvaVio.Desktop.SDK.UI
         /// </summary>
         protected override DependencyObject GetContainerForItemOverride()
         {
-            var control = new SubGroup();
-            return control;
+            return new SubGroup();
         }
 
         protected override bool IsItemItsOwnContainerOverride(object item)
