@@ -13,7 +13,7 @@ namespace CyvaVio.Desktop.SDK.UI
         private static readonly DependencyProperty AttachProperty =
             DependencyProperty.RegisterAttached("Attach", typeof(bool), typeof(PasswordBoxHelper), new FrameworkPropertyMetadata(OnAttachChanged));
 
-        private static readonly DependencyProperty BindableSecurePasswordhProperty =
+        private static readonly DependencyProperty BindableSecurePasswordProperty =
             DependencyProperty.RegisterAttached("BindableSecurePassword", typeof(SecureString), typeof(PasswordBoxHelper), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         public static bool GetAttach(DependencyObject dObj)
@@ -28,12 +28,12 @@ namespace CyvaVio.Desktop.SDK.UI
 
         public static SecureString GetBindableSecurePassword(DependencyObject dObj)
         {
-            return (SecureString)dObj.GetValue(BindableSecurePasswordhProperty);
+            return (SecureString)dObj.GetValue(BindableSecurePasswordProperty);
         }
 
         public static void SetBindableSecurePassword(DependencyObject dObj, SecureString value)
         {
-            dObj.SetValue(BindableSecurePasswordhProperty, value);
+            dObj.SetValue(BindableSecurePasswordProperty, value);
         }
 
         private static void OnAttachChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
