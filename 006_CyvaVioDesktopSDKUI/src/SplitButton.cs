@@ -23,19 +23,19 @@ namespace CyvaVio.Desktop.SDK.UI
 
         private static void OnContextMenuPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var sb = (SplitButton) d;
-            var v = (ContextMenu) e.NewValue;
+            var splitButton = (SplitButton) d;
+            var contextMenu = (ContextMenu) e.NewValue;
 
-            if (v == null)
+            if (contextMenu == null)
                 return;
 
-            v.VerticalOffset = 1;
-            v.PlacementTarget = sb;
-            v.Placement = PlacementMode.Bottom;
-            v.StaysOpen = false;
+            contextMenu.VerticalOffset = 1;
+            contextMenu.PlacementTarget = splitButton;
+            contextMenu.Placement = PlacementMode.Bottom;
+            contextMenu.StaysOpen = false;
             // Closing unchecks the toggle, so the next click on the drop-down opens the menu
             // again.
-            v.Closed += sb.OnContextMenuClosed;
+            contextMenu.Closed += splitButton.OnContextMenuClosed;
         }
 
         private void OnContextMenuClosed(object sender, RoutedEventArgs e)
