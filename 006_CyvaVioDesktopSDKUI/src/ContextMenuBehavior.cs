@@ -33,14 +33,14 @@ namespace CyvaVio.Desktop.SDK.UI
 
         private static void PropertyChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
-            var myLogicClass = dependencyObject as ContextMenuBehavior;
+            var behavior = dependencyObject as ContextMenuBehavior;
 
             // A change made before attaching has no element to act on. It still takes effect,
             // because the opening handler reads IsEnabled on every request.
-            if (myLogicClass != null && myLogicClass.AssociatedObject != null && e.NewValue is bool)
+            if (behavior != null && behavior.AssociatedObject != null && e.NewValue is bool)
             {
                 var isEnabled = (bool)e.NewValue;
-                var contextMenu = myLogicClass.AssociatedObject.ContextMenu;
+                var contextMenu = behavior.AssociatedObject.ContextMenu;
 
                 EnableContextMenu(contextMenu, isEnabled);
             }
