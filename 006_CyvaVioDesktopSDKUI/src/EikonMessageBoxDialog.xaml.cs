@@ -89,8 +89,8 @@ namespace CyvaVio.Desktop.SDK.UI
 
 			// The size before fitting is kept to shift the dialog by half the growth when
 			// recentering.
-			var savedOwnerWidth = this.Width;
-			var savedOwnerHeight = this.Height;
+			var savedWidth = this.Width;
+			var savedHeight = this.Height;
 
 			// The text block is fixed at its measured size; the extra 5 pixels give the last
 			// characters a little room.
@@ -117,8 +117,8 @@ namespace CyvaVio.Desktop.SDK.UI
 				{
 					// With a maximized owner the dialog is moved by half its change in size,
 					// keeping its center where it was.
-					this.Left -= ( this.ActualWidth - savedOwnerWidth ) / 2;
-					this.Top -= ( this.ActualHeight - savedOwnerHeight ) / 2;
+					this.Left -= ( this.ActualWidth - savedWidth ) / 2;
+					this.Top -= ( this.ActualHeight - savedHeight ) / 2;
 				}
 				else
 				{
