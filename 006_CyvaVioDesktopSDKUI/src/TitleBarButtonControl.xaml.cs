@@ -90,7 +90,7 @@ namespace CyvaVio.Desktop.SDK.UI
 		void OnMinimizeButtonMouseDown( object sender, EventArgs e )
 		{
 			// A MinimizeButtonDown subscriber that sets Handled replaces the default minimize.
-			if( RaiseEvent( _minimizeButton ) ) return;
+			if( RaiseEvent( _minimizeButtonDown ) ) return;
 
 			if( this._parentWindow == null )
 			{
@@ -119,7 +119,7 @@ namespace CyvaVio.Desktop.SDK.UI
 		void OnCloseButtonMouseDown( object sender, EventArgs e )
 		{
 			// A CloseButtonDown subscriber that sets Handled stops the window from closing.
-			if( RaiseEvent( _closeButton ) ) return;
+			if( RaiseEvent( _closeButtonDown ) ) return;
 
 			if( _parentWindow != null )
 			{
@@ -127,7 +127,7 @@ namespace CyvaVio.Desktop.SDK.UI
 			}
 		}
 
-		HandledEventHandler _minimizeButton;
+		HandledEventHandler _minimizeButtonDown;
 
 		/// <summary>
 		/// Adding and removing swap in a new delegate with CompareExchange and retry if another
@@ -137,55 +137,55 @@ namespace CyvaVio.Desktop.SDK.UI
 		{
 			add
 			{
-				HandledEventHandler handler = _minimizeButton;
+				HandledEventHandler handler = _minimizeButtonDown;
 				HandledEventHandler comparand;
 				do
 				{
 					comparand = handler;
 					HandledEventHandler newHandler = comparand + value;
-					handler = Interlocked.CompareExchange( ref _minimizeButton, newHandler, comparand );
+					handler = Interlocked.CompareExchange( ref _minimizeButtonDown, newHandler, comparand );
 
 				} while( (Object)handler != (Object)comparand );
 			}
 			remove
 			{
-				HandledEventHandler handler = _minimizeButton;
+				HandledEventHandler handler = _minimizeButtonDown;
 				HandledEventHandler comparand;
 				do
 				{
 					comparand = handler;
 					HandledEventHandler newHandler = comparand - value;
-					handler = Interlocked.CompareExchange( ref _minimizeButton, newHandler, comparand );
+					handler = Interlocked.CompareExchange( ref _minimizeButtonDown, newHandler, comparand );
 
 				} while( (Object)handler != (Object)comparand );
 			}
 		}
 
-		HandledEventHandler _closeButton;
+		HandledEventHandler _closeButtonDown;
 
 		public event HandledEventHandler CloseButtonDown
 		{
 			add
 			{
-				HandledEventHandler handler = _closeButton;
+				HandledEventHandler handler = _closeButtonDown;
 				HandledEventHandler comparand;
 				do
 				{
 					comparand = handler;
 					HandledEventHandler newHandler = comparand + value;
-					handler = Interlocked.CompareExchange( ref _closeButton, newHandler, comparand );
+					handler = Interlocked.CompareExchange( ref _closeButtonDown, newHandler, comparand );
 
 				} while( (Object)handler != (Object)comparand );
 			}
 			remove
 			{
-				HandledEventHandler handler = _closeButton;
+				HandledEventHandler handler = _closeButtonDown;
 				HandledEventHandler comparand;
 				do
 				{
 					comparand = handler;
 					HandledEventHandler newHandler = comparand - value;
-					handler = Interlocked.CompareExchange( ref _closeButton, newHandler, comparand );
+					handler = Interlocked.CompareExchange( ref _closeButtonDown, newHandler, comparand );
 
 				} while( (Object)handler != (Object)comparand );
 			}
