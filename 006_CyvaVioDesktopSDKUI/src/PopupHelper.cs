@@ -215,9 +215,9 @@ namespace CyvaVio.Desktop.SDK.UI
                     popupCorner = cornerName != null ? (FrameworkElement)child.Template.FindName(cornerName, child) : null;
                 }
                 // The target must be a Control whose template uses the same part names.
-                var parent = (Control)popup.PlacementTarget;
-                FrameworkElement targetBridge = (FrameworkElement)parent.Template.FindName(bridgeName, parent);
-                FrameworkElement targetCorner = cornerName != null ? (FrameworkElement)parent.Template.FindName(cornerName, parent) : null;
+                var target = (Control)popup.PlacementTarget;
+                FrameworkElement targetBridge = (FrameworkElement)target.Template.FindName(bridgeName, target);
+                FrameworkElement targetCorner = cornerName != null ? (FrameworkElement)target.Template.FindName(cornerName, target) : null;
 
                 // This stays 0 on close, which makes the target bridge collapse below.
                 double visibleWidth = 0;
@@ -245,7 +245,7 @@ namespace CyvaVio.Desktop.SDK.UI
                             // The target's right corner shows only if the popup ends more than 1
                             // unit inside the target's right edge. The 1-unit margin absorbs
                             // rounding.
-                            bool isCornerVisible = popupPoint.X + popupSize.Width < parent.ActualWidth - 1;
+                            bool isCornerVisible = popupPoint.X + popupSize.Width < target.ActualWidth - 1;
                             if (targetBridge != null)
                             {
                                 targetBridge.Width = visibleWidth;
@@ -266,7 +266,7 @@ namespace CyvaVio.Desktop.SDK.UI
                     {
                         // The overlap is the target width minus X. A target 120 wide with X = 30
                         // gives 90. If X is at least the target width, both bridges hide.
-                        visibleWidth = parent.ActualWidth - popupPoint.X;
+                        visibleWidth = target.ActualWidth - popupPoint.X;
                         if (visibleWidth > 0)
                         {
                             // The target's left corner shows only if the popup starts more than 1
@@ -282,7 +282,7 @@ namespace CyvaVio.Desktop.SDK.UI
 
                             // The popup's right corner shows only if the popup extends more than 1
                             // unit past the target's right edge.
-                            isCornerVisible = popupPoint.X + popupSize.Width > parent.ActualWidth + 1;
+                            isCornerVisible = popupPoint.X + popupSize.Width > target.ActualWidth + 1;
 
                             if (popupBridge != null)
                             {
