@@ -70,11 +70,11 @@ namespace CyvaVio.Desktop.SDK.UI
             new ModalDialogHelper(target, owner);
         }
 
-        static bool TryGetNativeParentHwnd(HwndSource parentHwndSource, out IntPtr targetHwnd)
+        static bool TryGetNativeParentHwnd(HwndSource hwndSource, out IntPtr parentHwnd)
         {
-            targetHwnd = NativeWindowHelper.FindParent(parentHwndSource.Handle);
+            parentHwnd = NativeWindowHelper.FindParent(hwndSource.Handle);
 
-            return targetHwnd != IntPtr.Zero;
+            return parentHwnd != IntPtr.Zero;
         }
 
         void CenterWindow()
