@@ -118,8 +118,7 @@ namespace CyvaVio.Desktop.SDK.UI
                 // The empty catch swallows that, and the whole update is skipped.
                 var p = PointToScreen(new Point(0, 0));
                 Point location = this.PixelsToDips(p);
-                var bounds = new Rect(location, new Size(ActualWidth, ActualHeight));
-                Bounds = bounds;
+                Bounds = new Rect(location, new Size(ActualWidth, ActualHeight));
 
                 // Only width changes re-evaluate clipping. A height-only change updates Bounds but
                 // leaves the mask as it is.
