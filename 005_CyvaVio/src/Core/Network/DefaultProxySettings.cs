@@ -9,7 +9,6 @@ namespace CyvaVio.Core.Network
 		{
 			string user = null;
 			string password = null;
-			user = null;
 			// Credentials must be stored before the proxy is set up, so the default proxy uses
 			// them.
 			GetCredentialsFromFDM6(ref user, ref password);
