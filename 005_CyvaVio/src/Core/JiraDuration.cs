@@ -12,7 +12,7 @@ namespace CyvaVio.Core
         public static TimeSpan Parse(string s)
         {
             long ret = 0;
-            long d = 0;
+            long number = 0;
             int len = s.Length;
 
             for (int i = 0; i < len; ++i)
@@ -23,30 +23,30 @@ namespace CyvaVio.Core
                 {
                     // Char.IsDigit also accepts non-ASCII decimal digits, and GetNumericValue
                     // gives their values.
-                    d = d * 10 + (int)Char.GetNumericValue(c);
+                    number = number * 10 + (int)Char.GetNumericValue(c);
                 }
                 else if (!Char.IsWhiteSpace(c))
                 {
-                    long f;
+                    long factor;
 
                     switch (c)
                     {
-                        case 'w': f = 604800; break;    // 1 week
-                        case 'd': f = 86400; break;     // 1 day
-                        case 'h': f = 3600; break;      // 1 hour
-                        case 'm': f = 60; break;        // 1 minute
-                        case 's': f = 1; break;         // 1 second
+                        case 'w': factor = 604800; break;    // 1 week
+                        case 'd': factor = 86400; break;     // 1 day
+                        case 'h': factor = 3600; break;      // 1 hour
+                        case 'm': factor = 60; break;        // 1 minute
+                        case 's': factor = 1; break;         // 1 second
                         default: throw new FormatException(String.Format(
                             "'{0}': Invalid duration character {1} at position {2}. Supported characters are s,m,h,d, and w",
                             s, c, i));
                     }
 
-                    ret += d * f;
-                    d = 0;
+                    ret += number * factor;
+                    number = 0;
                 }
             }
 
-            if (d != 0)
+            if (number != 0)
             {
                 throw new FormatException(String.Format(
                     "'{0}': missing duration specifier in the end of the string. Supported characters are s,m,h,d, and w",
