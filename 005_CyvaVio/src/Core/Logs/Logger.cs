@@ -60,7 +60,7 @@ namespace CyvaVio.Core.Logs
 			Log(severity, sourceName, (object)message.ToString());
 		}
 
-		private void ForceDestructorRethrow()
+		private void DisposeFromFinalizer()
 		{
 			DisposeImpl();
 		}
@@ -87,7 +87,7 @@ namespace CyvaVio.Core.Logs
 				DisposeAndSuppressFinalize();
 				return;
 			}
-			ForceDestructorRethrow();
+			DisposeFromFinalizer();
 		}
 
 		public void Dispose()
