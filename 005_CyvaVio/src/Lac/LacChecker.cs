@@ -254,13 +254,13 @@ namespace CyvaVio.Lac
             //--------------------
 
             bool hasAppserver = false, isAppserverEnabled = false;
-            string v;
+            string enabledValue;
             // A property that cannot be read means the setting is absent and the LAC is left
             // alone. A value that does not parse as a bool leaves isAppserverEnabled false.
-            if (provider != null && provider.TryGetPropertyValue("COMMON.APPSERVER.ENABLED", out v))
+            if (provider != null && provider.TryGetPropertyValue("COMMON.APPSERVER.ENABLED", out enabledValue))
             {
                 hasAppserver = true;
-                bool.TryParse(v, out isAppserverEnabled);
+                bool.TryParse(enabledValue, out isAppserverEnabled);
             }
 
             _log.Log(LogSeverity.Info, SourceName, "LAC Checker is starting...");
@@ -377,8 +377,8 @@ namespace CyvaVio.Lac
                 // find the most recent LAC
                 Func<string, bool> checkUserFolder = name =>
                 {
-                    var str = Path.GetFileName(name).ToUpper();
-                    return str.StartsWith("PAXTRA") || str.StartsWith("SL1");
+                    var folderName = Path.GetFileName(name).ToUpper();
+                    return folderName.StartsWith("PAXTRA") || folderName.StartsWith("SL1");
                 };
                 // The newest matching user folder by last write time is checked. OrderByDescending
                 // is deferred, so Count() and First() each enumerate the directories again.
