@@ -50,11 +50,11 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.BandwidthConnection
                     NetworkTestEngine.Instance.TestBandwidthForDownloading("DT_INTERNET_FAILOVER", "2700000", false, "AMER"));
                 // Result blocks until each download ends. If one throws, the error is rethrown
                 // here as an AggregateException and handled by the catch below.
-                int aPAC = taskApac.Result;
-                int eMEA = taskEmea.Result;
-                int aMER = taskAmer.Result;
-                int aMERFailover = taskAmerFailover.Result;
-                BandwidthTestResult = new DalrinixBandwidthResult(aPAC, eMEA, aMER, aMERFailover);
+                int apac = taskApac.Result;
+                int emea = taskEmea.Result;
+                int amer = taskAmer.Result;
+                int amerFailover = taskAmerFailover.Result;
+                BandwidthTestResult = new DalrinixBandwidthResult(apac, emea, amer, amerFailover);
                 // A null data centre becomes "Unknown", so the match test below still compares two
                 // strings.
                 string dataCenter = SystemTestProxy.Instance.DataCenter == null ? "Unknown" : SystemTestProxy.Instance.DataCenter;

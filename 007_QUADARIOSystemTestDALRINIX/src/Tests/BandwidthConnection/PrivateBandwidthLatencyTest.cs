@@ -46,11 +46,11 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.BandwidthConnection
                 Task<int> taskAmerFailover = Task<int>.Factory.StartNew(() => NetworkTestEngine.Instance.TestLatency("DT_MPLS_FAILOVER", "0", true, "AMER"));
                 // Result blocks until each probe ends. If a probe throws, the error is rethrown
                 // here as an AggregateException and handled by the catch below.
-                int aPAC = taskApac.Result;
-                int eMEA = taskEmea.Result;
-                int aMER = taskAmer.Result;
-                int aMERFailover = taskAmerFailover.Result;
-                BandwidthTestResult = new DalrinixLatencyResult(aPAC, eMEA, aMER, aMERFailover);
+                int apac = taskApac.Result;
+                int emea = taskEmea.Result;
+                int amer = taskAmer.Result;
+                int amerFailover = taskAmerFailover.Result;
+                BandwidthTestResult = new DalrinixLatencyResult(apac, emea, amer, amerFailover);
                 // A null data centre becomes "Unknown", so the match test below still compares two
                 // strings.
                 string dataCenter = SystemTestProxy.Instance.DataCenter == null ? "Unknown" : SystemTestProxy.Instance.DataCenter;
