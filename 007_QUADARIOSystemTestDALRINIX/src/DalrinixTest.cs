@@ -27,8 +27,8 @@ namespace QUADARIO.SystemTest.DALRINIX
 
             if (testPrerequisites)
             {
-                var tScript = new DalrinixPrerequisiteSoftwareTestGroup(list);
-                tScript.AddTestCases();
+                var softwareTestScript = new DalrinixPrerequisiteSoftwareTestGroup(list);
+                softwareTestScript.AddTestCases();
 
                 var hardwareTestScript = new DalrinixPrerequisiteHardwareTestGroup(list);
                 hardwareTestScript.AddTestCases();
