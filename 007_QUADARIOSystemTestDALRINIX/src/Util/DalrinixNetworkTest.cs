@@ -101,7 +101,7 @@ namespace QUADARIO.SystemTest.DALRINIX.Util
                 : IpAddressType.Unknown;
         }
 
-        public System.Boolean CheckHttpsAccess(out HttpStatusCode? statusCode, out WebException webException, out string clientPublicIpAddress, string proxyIp = null, int? proxyPort = default(int?))
+        public bool CheckHttpsAccess(out HttpStatusCode? statusCode, out WebException webException, out string clientPublicIpAddress, string proxyIp = null, int? proxyPort = default(int?))
         {
             var result = NetworkUtil.CheckAccessHttpResource(_resourceUri.ToString(), out webException, out clientPublicIpAddress, proxyIp, proxyPort);
             statusCode = result;
@@ -112,7 +112,7 @@ namespace QUADARIO.SystemTest.DALRINIX.Util
         /// Always probes port 443 using the item's timeout, and requires a non-null connectivity
         /// item.
         /// </summary>
-        public  System.Boolean CheckTcpAccess()
+        public bool CheckTcpAccess()
         {
             return NetworkUtil.CheckTcpConnection(HostName, 443, ConnectivityItem.TimeoutInSeconds);
         }

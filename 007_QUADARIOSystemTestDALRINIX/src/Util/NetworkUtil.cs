@@ -109,7 +109,7 @@ namespace QUADARIO.SystemTest.DALRINIX.Util
         /// failure, but the attempt itself is not cancelled. The client is closed once the attempt
         /// has ended.
         /// </summary>
-        public static System.Boolean CheckTcpConnection(string hostname, int port = 443, int timeoutSeconds = 5)
+        public static bool CheckTcpConnection(string hostname, int port = 443, int timeoutSeconds = 5)
         {
             TcpClient client = null;
             IAsyncResult result = null;
