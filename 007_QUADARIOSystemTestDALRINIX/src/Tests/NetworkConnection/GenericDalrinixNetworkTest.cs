@@ -12,7 +12,7 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.NetworkConnection
 	/// </summary>
 	public class GenericDalrinixNetworkTest : DalrinixNetworkTestBase, ICustomizableClipboardTestCase
 	{
-		private const string NotAvaliableText = "n/a";
+		private const string NotAvailableText = "n/a";
 		private readonly DalrinixNetworkTest _networkTestInfo; 
 								   
 		private DalrinixNetworkTestResult _networkTestResult;
@@ -25,7 +25,7 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.NetworkConnection
         /// </summary>
         public GenericDalrinixNetworkTest(DalrinixNetworkTest networkTestInfo, string testId, string groupId, string groupName, string proxyIP, int? proxyPort)
 		{
-			this._title = "Accessing to " + networkTestInfo.HostName + ": "; ;
+			this._title = "Accessing to " + networkTestInfo.HostName + ": ";
 			this._groupId = groupId;
 			this._testId = testId;
 			this._helpId = _testId;
@@ -45,14 +45,14 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.NetworkConnection
             // The public IP starts as "n/a" and is filled only by an HTTP(S) check.
             _networkTestResult = new DalrinixNetworkTestResult()
             {
-                ClientPublicIpAddress = NotAvaliableText,
+                ClientPublicIpAddress = NotAvailableText,
                 IpAddressType =_networkTestInfo.CheckIpAddressType(),
                 ResolvedIpAddress = _networkTestInfo.ResolvedIpAddress,
             };
 
             HttpStatusCode? statusCode = null;
             WebException webException = null;
-            string ipAddress = NotAvaliableText;
+            string ipAddress = NotAvailableText;
             // HTTP and HTTPS share one check that also reports the status code, web error and
             // client public IP; every other type is a plain TCP reach test.
             switch (_networkTestInfo.ConnectionType)
@@ -60,7 +60,7 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.NetworkConnection
                 case CheckConnectionType.Http:
                 case CheckConnectionType.Https:
                     _networkTestResult.IsAccessible = _networkTestInfo.CheckHttpsAccess(out statusCode, out webException, out ipAddress, _proxyIP, _proxyPort);
-                    _networkTestResult.ClientPublicIpAddress = string.IsNullOrEmpty(ipAddress) ? NotAvaliableText : ipAddress;
+                    _networkTestResult.ClientPublicIpAddress = string.IsNullOrEmpty(ipAddress) ? NotAvailableText : ipAddress;
                     break;
                 default:
                     _networkTestResult.IsAccessible =_networkTestInfo.CheckTcpAccess();
