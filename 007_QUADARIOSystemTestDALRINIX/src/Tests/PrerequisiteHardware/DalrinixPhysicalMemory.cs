@@ -162,7 +162,7 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteHardware
             {
                 // For VM
                 RawValue = WMIUsableMemoryRaw < MinimumRequirement
-                               ? (roundUpMemoryToGB(WMIUsableMemoryRaw) < roundUpMemoryToGB(MinimumRequirement))
+                               ? (RoundMemoryToGB(WMIUsableMemoryRaw) < RoundMemoryToGB(MinimumRequirement))
                                      ? "vmMemoryTooLow"
                                      : "vmMemoryOK"
                                : "vmMemoryOK";
@@ -184,7 +184,7 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteHardware
         /// Rounds to one decimal GB, half away from zero, so a VM reporting just under 2 GB, e.g.
         /// 2.04e9 bytes (1.90 GB → 1.9), still fails, while 2.10e9 (1.956 → 2.0) passes.
         /// </summary>
-        float roundUpMemoryToGB(ulong memoryInByte)
+        float RoundMemoryToGB(ulong memoryInByte)
         {
             return (float)Math.Round(memoryInByte / (double)(OneGB), 1, MidpointRounding.AwayFromZero) ;
         }
