@@ -84,15 +84,15 @@ namespace QUADARIO.SystemTest.DALRINIX
             get
             {
                 var fqdn = Fqdn == null ? string.Empty : Fqdn.ToLower().Trim();
-                var out_fqdn = fqdn;
+                var strippedFqdn = fqdn;
                 // StartsWith is a prefix test, so "apacx.host" is also stripped; a name without a
                 // dot has IndexOf -1, giving index 0 and the whole name.
                 if (DataCenterNames.Any(fqdn.StartsWith))
                 {
                     var idx = fqdn.IndexOf('.') + 1;
-                    out_fqdn = fqdn.Substring(idx);
+                    strippedFqdn = fqdn.Substring(idx);
                 }
-                return out_fqdn;
+                return strippedFqdn;
             }
         }
     }
