@@ -51,26 +51,26 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteSoftware
 
             var permissionFailList = new List<string>(_checkingDirectoryList.Length);
 
-            foreach (var directoryDescription in envExpandedCheckingDirectoryList)
+            foreach (var directory in envExpandedCheckingDirectoryList)
             {
                 try
                 {
-                    var ps = new PermissionSet(PermissionState.None);
-                    var perm = new FileIOPermission(FileIOPermissionAccess.Write, directoryDescription);
-                    ps.AddPermission(perm);
+                    var permissionSet = new PermissionSet(PermissionState.None);
+                    var permission = new FileIOPermission(FileIOPermissionAccess.Write, directory);
+                    permissionSet.AddPermission(permission);
 
                     // The code access permission granted to the AppDomain passes in full trust, so
                     // the folder's file-system rights are tested by creating a file that is removed
                     // on close.
-                    if (ps.IsSubsetOf(AppDomain.CurrentDomain.PermissionSet))
-                        using (File.Create(Path.Combine(directoryDescription, Path.GetRandomFileName()), 1, FileOptions.DeleteOnClose))
+                    if (permissionSet.IsSubsetOf(AppDomain.CurrentDomain.PermissionSet))
+                        using (File.Create(Path.Combine(directory, Path.GetRandomFileName()), 1, FileOptions.DeleteOnClose))
                             continue;
 
-                    permissionFailList.Add(directoryDescription);
+                    permissionFailList.Add(directory);
                 }
                 catch (Exception)
                 {
-                    permissionFailList.Add(directoryDescription);
+                    permissionFailList.Add(directory);
                 }
             }
 
