@@ -34,10 +34,9 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteSoftware
             try
             {
                 localeId = GetUserDefaultUILanguage();
-                var myLanguage = ConvertFromLanguageId(localeId); 
                 // The description is set before the support check, so an unsupported language
                 // still shows its name.
-                _defaultDescription = myLanguage;
+                _defaultDescription = ConvertFromLanguageId(localeId);
             }
             catch (Exception)
             {
