@@ -112,9 +112,9 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteHardware
             }
 
             // WMI from client
-            ulong WMIUsableMemoryRaw = 0;
+            ulong usableMemoryRaw = 0;
             // Left empty on failure; it is only used when the usable value is above 0.
-            var WMIUsableMemoryRawWithUnit = "";
+            var usableMemoryRawWithUnit = "";
             // For Mock data
             if (_usableMemoryMock != null)
             {
@@ -122,8 +122,8 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteHardware
                 {
                     if (!_usableMemoryMock.Equals("n/a"))
                     {
-                        WMIUsableMemoryRaw = Convert.ToUInt64(float.Parse(_usableMemoryMock) * OneGB);
-                        WMIUsableMemoryRawWithUnit = _usableMemoryMock + " GB";
+                        usableMemoryRaw = Convert.ToUInt64(float.Parse(_usableMemoryMock) * OneGB);
+                        usableMemoryRawWithUnit = _usableMemoryMock + " GB";
                     }
                 }
                 catch (Exception ex)
@@ -139,8 +139,8 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteHardware
                     // TotalPhysicalMemory is what the OS can use, which can be below the installed
                     // module total.
                     string wmiClientMemoryRaw = WMIQuery.GetWMIStringValue("SELECT TotalPhysicalMemory FROM Win32_ComputerSystem", "TotalPhysicalMemory");
-                    WMIUsableMemoryRaw = Convert.ToUInt64(wmiClientMemoryRaw);
-                    WMIUsableMemoryRawWithUnit = Format.FormatNumeric(wmiClientMemoryRaw, "bytes,KB,MB,GB", 1024, 1);
+                    usableMemoryRaw = Convert.ToUInt64(wmiClientMemoryRaw);
+                    usableMemoryRawWithUnit = Format.FormatNumeric(wmiClientMemoryRaw, "bytes,KB,MB,GB", 1024, 1);
                 }
                 catch (Exception ex)
                 {
@@ -148,7 +148,7 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteHardware
                 }
             }
             Logger.Trace("Memory.GetValue(): installedMemory = " + installedMemoryRaw + ", installedMemoryWithUnit = " + installedMemoryRawWithUnit);
-            Logger.Trace("Memory.GetValue(): usableMemory = " + WMIUsableMemoryRaw + ", usableMemoryWithUnit = " + WMIUsableMemoryRawWithUnit);
+            Logger.Trace("Memory.GetValue(): usableMemory = " + usableMemoryRaw + ", usableMemoryWithUnit = " + usableMemoryRawWithUnit);
  
             // The installed total from the modules wins; usable memory only decides the result
             // when module capacities could not be read, as on a VM.
@@ -157,20 +157,20 @@ namespace QUADARIO.SystemTest.DALRINIX.Tests.PrerequisiteHardware
                 // For real PC
                 RawValue = installedMemoryRaw < MinimumRequirement ? "notEnoughMemory" : "memoryOK";
                 SetVariable("installed", installedMemoryRawWithUnit);
-                SetVariable("usable", WMIUsableMemoryRaw > 0 ? WMIUsableMemoryRawWithUnit : "- GB");
-            }else if (WMIUsableMemoryRaw > 0)
+                SetVariable("usable", usableMemoryRaw > 0 ? usableMemoryRawWithUnit : "- GB");
+            }else if (usableMemoryRaw > 0)
             {
                 // For VM
-                RawValue = WMIUsableMemoryRaw < MinimumRequirement
-                               ? (RoundMemoryToGB(WMIUsableMemoryRaw) < RoundMemoryToGB(MinimumRequirement))
+                RawValue = usableMemoryRaw < MinimumRequirement
+                               ? (RoundMemoryToGB(usableMemoryRaw) < RoundMemoryToGB(MinimumRequirement))
                                      ? "vmMemoryTooLow"
                                      : "vmMemoryOK"
                                : "vmMemoryOK";
                 // Under this branch raw byte counts are also published for result text that
                 // compares them.
                 SetVariable("installed", "- GB");
-                SetVariable("usable", WMIUsableMemoryRawWithUnit);
-                SetVariable("usable - no unit", Convert.ToString(WMIUsableMemoryRaw));
+                SetVariable("usable", usableMemoryRawWithUnit);
+                SetVariable("usable - no unit", Convert.ToString(usableMemoryRaw));
                 SetVariable("minRequirement", Convert.ToString(MinimumRequirement));
             }else
             {
