@@ -36,7 +36,7 @@ namespace EikonDM
       return eikonDMStarter.Start();
     }
 
-    private void Termninate(int errorCode)
+    private void Terminate(int errorCode)
     {            
       // Without a WPF application the error code is not passed to any shutdown.
       if (Application.Current != null)
@@ -82,7 +82,7 @@ namespace EikonDM
       
       eikonLibraryHelper.Disconnect();
       CpDumpWrapper.Term();
-      Termninate(errorCode);     
+      Terminate(errorCode);     
     }
 
     protected virtual void WriteLog( object information )
