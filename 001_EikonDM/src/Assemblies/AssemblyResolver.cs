@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Xml;
 using EikonDM.Interfaces;
 using EikonDM.Update;
+using EikonDM.Utilities;
 
 namespace EikonDM.Assemblies
 {
@@ -32,7 +33,7 @@ namespace EikonDM.Assemblies
         {
             get
             {
-                return string.IsNullOrEmpty(_assemblyConfigurationPath) || _parameters.Contains("_execute", "UNINSTALL");
+                return string.IsNullOrEmpty(_assemblyConfigurationPath) || _parameters.Contains(ParameterKey.Execute, ParameterValue.Uninstall);
             }
         }
 
@@ -40,10 +41,10 @@ namespace EikonDM.Assemblies
         {
             get
             {   
-                var silentMode = _parameters.Contains("_silentMode", "1");
-                var sso = _parameters.Contains("_sso", "1");
-                var execute = _parameters.Contains("_execute", "CHECKUPDATE") &&
-                              !_parameters.Contains("_execute", "CHECKUPDATEMANUAL");
+                var silentMode = _parameters.Contains(ParameterKey.SilentMode, ParameterValue.Enable);
+                var sso = _parameters.Contains(ParameterKey.SSO, ParameterValue.Enable);
+                var execute = _parameters.Contains(ParameterKey.Execute, ParameterValue.CheckUpdate) &&
+                              !_parameters.Contains(ParameterKey.Execute, ParameterValue.CheckUpdateManual);
                 if (sso)
                 {
                     if (silentMode)
@@ -113,7 +114,7 @@ namespace EikonDM.Assemblies
         public string GetAssemblyConfigFilePath(string eikonRootXmlPath)
         {
             var assemblyConfigFilePath = string.Empty;
-            var environmentVariableFolder = _parameters.GetValue("_envVarFilePath");
+            var environmentVariableFolder = _parameters.GetValue(ParameterKey.EnvVarFilePath);
             environmentVariableFolder = environmentVariableFolder.Trim(new[]{'"'});
             var eikonXmlFolder = string.Empty;
             var currentVersionFolder = string.Empty;
