@@ -114,8 +114,8 @@ namespace EikonDM.Assemblies
         public string GetAssemblyConfigFilePath(string eikonRootXmlPath)
         {
             var assemblyConfigFilePath = string.Empty;
-            var environmentVariableFolder = _parameters.GetValue(ParameterKey.EnvVarFilePath);
-            environmentVariableFolder = environmentVariableFolder.Trim(new[]{'"'});
+            var environmentVariableFilePath = _parameters.GetValue(ParameterKey.EnvVarFilePath);
+            environmentVariableFilePath = environmentVariableFilePath.Trim(new[]{'"'});
             var eikonXmlFolder = string.Empty;
             var currentVersionFolder = string.Empty;
 
@@ -151,7 +151,7 @@ namespace EikonDM.Assemblies
                 }
             }
 
-            if (!string.IsNullOrWhiteSpace(environmentVariableFolder))
+            if (!string.IsNullOrWhiteSpace(environmentVariableFilePath))
             {
                 try
                 {
@@ -160,7 +160,7 @@ namespace EikonDM.Assemblies
 
                     foreach (var token in tokenList)
                     {
-                        var value = _xmlUtilities.GetEnvironmentVariableValue(environmentVariableFolder, token);
+                        var value = _xmlUtilities.GetEnvironmentVariableValue(environmentVariableFilePath, token);
                         if (!string.IsNullOrWhiteSpace(value))
                         {
                             eikonXmlFolder = eikonXmlFolder.Replace("%" + token + "%", value);
@@ -353,9 +353,9 @@ namespace EikonDM.Assemblies
                     var defaultVal = new Version(defaultVersion);
                     if (localVal > defaultVal)
                     {
-                        var name2 = _assemblyTools.GetAssemblyName(localPath);
+                        var localAssemblyName = _assemblyTools.GetAssemblyName(localPath);
 
-                        if (!string.IsNullOrEmpty(name2))
+                        if (!string.IsNullOrEmpty(localAssemblyName))
                         {
                             path = localPath;
                         }
