@@ -311,8 +311,7 @@ namespace EikonDM.Assemblies
             {
                 _assemblyTools.AddAssemblyPathToEnvironmentPath();
 
-                loadedAssembly = Assembly.LoadFile(path);
-                return loadedAssembly;
+                return Assembly.LoadFile(path);
             }
             catch
             {

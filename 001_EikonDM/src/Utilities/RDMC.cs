@@ -60,10 +60,9 @@ namespace EikonDM.Utilities
             try
             {
                 var hInst = Marshal.GetHINSTANCE(typeof(RDMC).Module);
-                var returnCode = EikonMain(hInst, IntPtr.Zero, _commandLine, 0);
                 // Unlike Connect and Disconnect, EikonMain's own return code is passed through
                 // unchanged.
-                return returnCode;
+                return EikonMain(hInst, IntPtr.Zero, _commandLine, 0);
             }
             catch (BadImageFormatException)
             {
