@@ -26,13 +26,13 @@ namespace EikonDM.Update
             }
 
             //Connect to the Eikon Platform.
-            if (!(ObjectManager.Instance.CreateInstanceFromInterface(typeof(IRDMC), _parameters.CommandList) is IRDMC commonLibraryExe))
+            if (!(ObjectManager.Instance.CreateInstanceFromInterface(typeof(IRDMC), _parameters.CommandList) is IRDMC rdmc))
             {
                 return;
             }
             // Only a zero return counts as signed on; any failure leaves IsSignedOn false, so
             // Disconnect later does nothing.
-            IsSignedOn = commonLibraryExe.ConnectToPlatform() == 0;
+            IsSignedOn = rdmc.ConnectToPlatform() == RDMC.ErrorCodeNoError;
         }
 
         public void Disconnect()
@@ -44,13 +44,13 @@ namespace EikonDM.Update
 
             // A fresh instance is built for disconnect; it carries the same command list as the
             // connect call.
-            if (!(ObjectManager.Instance.CreateInstanceFromInterface(typeof(IRDMC), _parameters.CommandList) is IRDMC commonLibraryExe))
+            if (!(ObjectManager.Instance.CreateInstanceFromInterface(typeof(IRDMC), _parameters.CommandList) is IRDMC rdmc))
             {
                 return;
             }
 
             //Disconnect to the Eikon Platform.
-            commonLibraryExe.DisconnectFromPlatform();
+            rdmc.DisconnectFromPlatform();
             // Cleared even if the native disconnect reports an error, so a second Disconnect is a
             // no-op.
             IsSignedOn = false;
