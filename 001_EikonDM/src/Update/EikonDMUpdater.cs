@@ -21,13 +21,13 @@ namespace EikonDM.Update
         private int _retryCount;
         private readonly IAppLibAgentClientWrapper _appLibClient;
         private readonly IAssemblyTools _assemblyTools;
-        private readonly IFileUtilities _iFileUtilities;
+        private readonly IFileUtilities _fileUtilities;
 
         public EikonDMUpdater(IAssemblyTools assemblyTools, IFileUtilities fileUtilities)
         {
             _appLibClient = new AppLibAgentClientWrapper();
             _assemblyTools = assemblyTools;
-            _iFileUtilities = fileUtilities;
+            _fileUtilities = fileUtilities;
         }
 
         public AssemblyConfigs GetAssemblyConfig(string componentName, string defaultPath, string mainDll)
@@ -42,13 +42,13 @@ namespace EikonDM.Update
                 return assemblyConfigs;
             }
 
-            ComponentData cData;
-            if (!_appLibClient.TryGetComponentSync(componentName, out cData))
+            ComponentData componentData;
+            if (!_appLibClient.TryGetComponentSync(componentName, out componentData))
             {
                 return assemblyConfigs;
             }
 
-            var componentList = _iFileUtilities.GetFileList("*.dll", cData.AssemblyPath);
+            var componentList = _fileUtilities.GetFileList("*.dll", componentData.AssemblyPath);
 
             assemblyConfigs.AddRange(
                 componentList.Select(assembly => new AssemblyConfig(assembly, defaultPath)).ToList());
