@@ -19,7 +19,7 @@ namespace EikonDM.Interfaces
         string ReadFromXml(string fileName, string xPath);
 
         // Read a specific node attribute
-        string GetNodeAttribute(XmlNode xmlNodeObj, string xPath, string sDefault = "");
+        string GetNodeAttribute(XmlNode xmlNodeObj, string attributeName, string sDefault = "");
 
         // Read the variable data in xml file
         string GetEnvironmentVariableValue(string fileName, string variable);

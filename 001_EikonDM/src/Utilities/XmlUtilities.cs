@@ -20,8 +20,8 @@ namespace EikonDM.Utilities
             {
                 // Resource names are looked up in this assembly only; an unknown name returns null
                 // and so false.
-                var myDirectory = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
-                if (myDirectory == null)
+                var resourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+                if (resourceStream == null)
                 {
                     return false;
                 }
@@ -29,7 +29,7 @@ namespace EikonDM.Utilities
                 xmlDoc = new XmlDocument();
                 // No resolver, so external DTDs and entities are never fetched during load.
                 xmlDoc.XmlResolver = null;
-                xmlDoc.Load(myDirectory);
+                xmlDoc.Load(resourceStream);
                 return true;
             }
             catch
@@ -84,7 +84,7 @@ namespace EikonDM.Utilities
             return valueRead;
         }
 
-        public virtual string GetNodeAttribute(XmlNode xmlNodeObj, string xPath, string sDefault)
+        public virtual string GetNodeAttribute(XmlNode xmlNodeObj, string attributeName, string sDefault)
         {
             if (xmlNodeObj == null)
             {
@@ -93,11 +93,10 @@ namespace EikonDM.Utilities
 
             try
             {
-                // Despite its name, xPath is used as a plain attribute name; empty or whitespace
-                // values fall back to sDefault.
-                if (xmlNodeObj.Attributes != null && xmlNodeObj.Attributes[xPath] != null && !String.IsNullOrWhiteSpace(xmlNodeObj.Attributes[xPath].InnerText))
+                // Empty or whitespace values fall back to sDefault.
+                if (xmlNodeObj.Attributes != null && xmlNodeObj.Attributes[attributeName] != null && !String.IsNullOrWhiteSpace(xmlNodeObj.Attributes[attributeName].InnerText))
                 {
-                    return xmlNodeObj.Attributes[xPath].InnerText;
+                    return xmlNodeObj.Attributes[attributeName].InnerText;
                 }
             }
             catch (Exception)
@@ -176,11 +175,11 @@ namespace EikonDM.Utilities
                     // ReSharper disable once PossibleNullReferenceException
                     documentToWriteTo.WriteProcessingInstruction("xml", "version=\"1.0\" encoding=\"utf-8\"");
 
-                    var emptyNamepsaces = new XmlSerializerNamespaces();
-                    emptyNamepsaces.Add(string.Empty, string.Empty);
+                    var emptyNamespaces = new XmlSerializerNamespaces();
+                    emptyNamespaces.Add(string.Empty, string.Empty);
 
-                    var valueToSerialize = new XmlSerializer(typeof(T));
-                    valueToSerialize.Serialize(documentToWriteTo, instance, emptyNamepsaces);
+                    var serializer = new XmlSerializer(typeof(T));
+                    serializer.Serialize(documentToWriteTo, instance, emptyNamespaces);
                 }
                 finally
                 {
