@@ -49,11 +49,11 @@ namespace EikonDM.Utilities
             if( string.IsNullOrEmpty(theHostedExePath) )
                 return;
 
-            var theDrive = Path.GetDirectoryName(theHostedExePath);
-            if( string.IsNullOrEmpty(theDrive) )
+            var theHostedExeFolder = Path.GetDirectoryName(theHostedExePath);
+            if( string.IsNullOrEmpty(theHostedExeFolder) )
                 return;
 
-            var thePath = Path.Combine( theDrive, "CPDump.dll" );
+            var thePath = Path.Combine( theHostedExeFolder, "CPDump.dll" );
             // The file check comes before any P/Invoke, so a missing CPDump.dll never reaches a
             // DllNotFoundException here.
             _theCpDumpModuleAvailable = File.Exists( thePath );
