@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics.CodeAnalysis;
 using System.IO;
-using System.Windows.Controls;
 using System.Xml.Serialization;
 
 namespace EikonDM.Assemblies

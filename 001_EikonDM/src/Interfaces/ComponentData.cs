@@ -1,7 +1,3 @@
-using System;
-using System.Diagnostics.CodeAnalysis;
-using System.Windows.Controls;
-
 namespace EikonDM.Interfaces
 {
     public class ComponentData
