@@ -2,13 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
-using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
-using System.Windows.Controls;
 using System.Xml;
 using EikonDM.Interfaces;
 using EikonDM.Update;
+using EikonDM.Utilities;
 
 namespace EikonDM.Assemblies
 {
@@ -32,7 +30,7 @@ namespace EikonDM.Assemblies
         {
             get
             {
-                return string.IsNullOrEmpty(_assemblyConfigurationPath) || _parameters.Contains("_execute", "UNINSTALL");
+                return string.IsNullOrEmpty(_assemblyConfigurationPath) || _parameters.Contains(ParameterKey.Execute, ParameterValue.Uninstall);
             }
         }
 
@@ -40,10 +38,10 @@ namespace EikonDM.Assemblies
         {
             get
             {   
-                var silentMode = _parameters.Contains("_silentMode", "1");
-                var sso = _parameters.Contains("_sso", "1");
-                var execute = _parameters.Contains("_execute", "CHECKUPDATE") &&
-                              !_parameters.Contains("_execute", "CHECKUPDATEMANUAL");
+                var silentMode = _parameters.Contains(ParameterKey.SilentMode, ParameterValue.Enable);
+                var sso = _parameters.Contains(ParameterKey.SSO, ParameterValue.Enable);
+                var execute = _parameters.Contains(ParameterKey.Execute, ParameterValue.CheckUpdate) &&
+                              !_parameters.Contains(ParameterKey.Execute, ParameterValue.CheckUpdateManual);
                 if (sso)
                 {
                     if (silentMode)
@@ -113,8 +111,8 @@ namespace EikonDM.Assemblies
         public string GetAssemblyConfigFilePath(string eikonRootXmlPath)
         {
             var assemblyConfigFilePath = string.Empty;
-            var environmentVariableFolder = _parameters.GetValue("_envVarFilePath");
-            environmentVariableFolder = environmentVariableFolder.Trim(new[]{'"'});
+            var environmentVariableFilePath = _parameters.GetValue(ParameterKey.EnvVarFilePath);
+            environmentVariableFilePath = environmentVariableFilePath.Trim(new[]{'"'});
             var eikonXmlFolder = string.Empty;
             var currentVersionFolder = string.Empty;
 
@@ -150,7 +148,7 @@ namespace EikonDM.Assemblies
                 }
             }
 
-            if (!string.IsNullOrWhiteSpace(environmentVariableFolder))
+            if (!string.IsNullOrWhiteSpace(environmentVariableFilePath))
             {
                 try
                 {
@@ -159,7 +157,7 @@ namespace EikonDM.Assemblies
 
                     foreach (var token in tokenList)
                     {
-                        var value = _xmlUtilities.GetEnvironmentVariableValue(environmentVariableFolder, token);
+                        var value = _xmlUtilities.GetEnvironmentVariableValue(environmentVariableFilePath, token);
                         if (!string.IsNullOrWhiteSpace(value))
                         {
                             eikonXmlFolder = eikonXmlFolder.Replace("%" + token + "%", value);
@@ -310,8 +308,7 @@ namespace EikonDM.Assemblies
             {
                 _assemblyTools.AddAssemblyPathToEnvironmentPath();
 
-                loadedAssembly = Assembly.LoadFile(path);
-                return loadedAssembly;
+                return Assembly.LoadFile(path);
             }
             catch
             {
@@ -352,9 +349,9 @@ namespace EikonDM.Assemblies
                     var defaultVal = new Version(defaultVersion);
                     if (localVal > defaultVal)
                     {
-                        var name2 = _assemblyTools.GetAssemblyName(localPath);
+                        var localAssemblyName = _assemblyTools.GetAssemblyName(localPath);
 
-                        if (!string.IsNullOrEmpty(name2))
+                        if (!string.IsNullOrEmpty(localAssemblyName))
                         {
                             path = localPath;
                         }
