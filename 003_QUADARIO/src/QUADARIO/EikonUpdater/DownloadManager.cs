@@ -54,7 +54,7 @@ namespace QUADARIO.EikonUpdater
             public string UpdateServerURL { get; set; }
         }
 
-        private int m_item = 0;
+        private int m_finishedCount = 0;
         private byte[] _encryptedProxyPasswordInBytes;
         private List<Download> m_downloadList = new List<Download>();
         /// <summary>
@@ -184,11 +184,11 @@ namespace QUADARIO.EikonUpdater
                     {
                         var jsonSerializer = new DataContractJsonSerializer(typeof(DownloadMetadata));
 
-                        var downloadMetadta = (DownloadMetadata)jsonSerializer.ReadObject(fs);
+                        var downloadMetadata = (DownloadMetadata)jsonSerializer.ReadObject(fs);
 
-                        if (downloadMetadta != null && downloadMetadta.Items != null)
+                        if (downloadMetadata != null && downloadMetadata.Items != null)
                         {
-                            foreach (var item in downloadMetadta.Items)
+                            foreach (var item in downloadMetadata.Items)
                             {
                                 // Only entries whose file is still on disk and that have a URL are
                                 // kept. A deleted partial file makes its package start again from
@@ -320,7 +320,7 @@ namespace QUADARIO.EikonUpdater
         private void Cleanup()
         {
             m_downloadList.Clear();
-            this.m_item = 0;
+            this.m_finishedCount = 0;
         }
 
         public bool DownloadPackage(DownloadInfo info, bool requestForDiff, string a_downloadToPath = "")
@@ -569,7 +569,7 @@ namespace QUADARIO.EikonUpdater
                     break;
             }
 
-            string xmlString = string.Empty;
+            string proxyAddress = string.Empty;
 
             // try 3 times
             for (int i = 1; i <= 3; ++i)
@@ -584,7 +584,7 @@ namespace QUADARIO.EikonUpdater
                     HttpWebRequest request = HttpWebRequestUtil.CreateWebRequestPostWithoutCookies(url, m_proxyServer, m_proxyUsername, password);
                     // The proxy address is captured before the request so the authentication
                     // dialog can show which proxy asked for credentials.
-                    xmlString = request.Proxy.GetProxy(new Uri(url)).ToString();
+                    proxyAddress = request.Proxy.GetProxy(new Uri(url)).ToString();
                     // Redirects are followed by hand so each hop is rebuilt with the same proxy
                     // and credentials.
                     request.AllowAutoRedirect = false;
@@ -597,7 +597,7 @@ namespace QUADARIO.EikonUpdater
                     {
                         request = HttpWebRequestUtil.CreateWebRequestPostWithoutCookies(response.Headers["Location"],
                                                                             m_proxyServer, m_proxyUsername, password);
-                        xmlString = request.Proxy.GetProxy(new Uri(url)).ToString();
+                        proxyAddress = request.Proxy.GetProxy(new Uri(url)).ToString();
                         response = (HttpWebResponse) request.GetResponse();
                     }
 
@@ -636,7 +636,7 @@ namespace QUADARIO.EikonUpdater
                         {
                             string username;
                             string passwordTemp;
-                            if (ProxyAuthentication.PromptForPassword(xmlString, out username, out passwordTemp))
+                            if (ProxyAuthentication.PromptForPassword(proxyAddress, out username, out passwordTemp))
                             {
                                 m_proxyUsername = username;
                                 SetPassword(passwordTemp);
@@ -669,7 +669,7 @@ namespace QUADARIO.EikonUpdater
 
             url += "/Apps/DesktopDeployment/api/public/package/GetLatestPackages";
 
-            string xmlString = string.Empty;
+            string proxyAddress = string.Empty;
 
             // try 3 times
             for (int i = 1; i <= 3; ++i)
@@ -680,7 +680,7 @@ namespace QUADARIO.EikonUpdater
                         a_installPackageInfo.InstalledPackageInfo.PackagePlatform, a_installPackageInfo.InstalledPackageInfo.ProductType, a_installPackageInfo.InstalledPackageInfo.AddonStringIdList != null ? string.Join(",", a_installPackageInfo.InstalledPackageInfo.AddonStringIdList.ToArray()) : "");
 
                     HttpWebRequest request = HttpWebRequestUtil.CreateWebRequestPostWithoutCookies(url, m_proxyServer, m_proxyUsername, GetPassword());
-                    xmlString = request.Proxy.GetProxy(new Uri(url)).ToString();
+                    proxyAddress = request.Proxy.GetProxy(new Uri(url)).ToString();
                     var jsonSerializer = new DataContractJsonSerializer(typeof(GetLatestPackagesInfo));
 
                     var memoryStream = new MemoryStream();
@@ -755,7 +755,7 @@ namespace QUADARIO.EikonUpdater
                         {
                             string username;
                             string passwordTemp;
-                            if (ProxyAuthentication.PromptForPassword(xmlString, out username, out passwordTemp))
+                            if (ProxyAuthentication.PromptForPassword(proxyAddress, out username, out passwordTemp))
                             {
                                 m_proxyUsername = username;
                                 SetPassword(passwordTemp);
@@ -783,7 +783,7 @@ namespace QUADARIO.EikonUpdater
             }
             string url = GetAdminPortalUrl(info.Platform, info.Region, isInternetUrl);
             url += "/Apps/DesktopDeployment/api/public/package/GetLatestUpgradeAddons";
-            string xmlString = string.Empty;
+            string proxyAddress = string.Empty;
             
             // try 3 times
             for (int i = 1; i <= 3; ++i)
@@ -796,7 +796,7 @@ namespace QUADARIO.EikonUpdater
                         a_installPackageInfo.PackagePlatform, a_installPackageInfo.ProductType, a_installPackageInfo.AddonStringIdList != null ? string.Join(",", a_installPackageInfo.AddonStringIdList.ToArray()) : "");
 
                     HttpWebRequest request = HttpWebRequestUtil.CreateWebRequestPostWithoutCookies(url, m_proxyServer, m_proxyUsername, GetPassword());
-                    xmlString = request.Proxy.GetProxy(new Uri(url)).ToString();
+                    proxyAddress = request.Proxy.GetProxy(new Uri(url)).ToString();
                     var jsonSerializer = new DataContractJsonSerializer(typeof(InstalledPackagesInfo));
 
                     var memoryStream = new MemoryStream();
@@ -863,7 +863,7 @@ namespace QUADARIO.EikonUpdater
                         {
                             string username;
                             string passwordTemp;
-                            if (ProxyAuthentication.PromptForPassword(xmlString, out username, out passwordTemp))
+                            if (ProxyAuthentication.PromptForPassword(proxyAddress, out username, out passwordTemp))
                             {
                                 m_proxyUsername = username;
                                 SetPassword(passwordTemp);
@@ -929,7 +929,7 @@ namespace QUADARIO.EikonUpdater
                 return false;
             }
 
-            string xmlString = string.Empty;
+            string proxyAddress = string.Empty;
 
             string url = a_info.UpdateServerURL + "/api/package/GetLatestAddOn";
 
@@ -944,7 +944,7 @@ namespace QUADARIO.EikonUpdater
                     // requests, which are sent without cookies.
                     HttpWebRequest request = HttpWebRequestUtil.CreateWebRequest(url, a_info.CookieName, a_info.CookieValue, m_proxyServer, m_proxyUsername, GetPassword());
 
-                    xmlString = request.Proxy.GetProxy(new Uri(url)).ToString();
+                    proxyAddress = request.Proxy.GetProxy(new Uri(url)).ToString();
 
                     // generate post data
 
@@ -1054,7 +1054,7 @@ namespace QUADARIO.EikonUpdater
                         {
                             string username;
                             string passwordTemp;
-                            if (ProxyAuthentication.PromptForPassword(xmlString, out username, out passwordTemp))
+                            if (ProxyAuthentication.PromptForPassword(proxyAddress, out username, out passwordTemp))
                             {
                                 m_proxyUsername = username;
                                 SetPassword(passwordTemp);
@@ -1119,7 +1119,7 @@ namespace QUADARIO.EikonUpdater
             // Clearing the list after cancelling drops all state. Later result queries return
             // empty lists and error code 0.
             m_downloadList.Clear();
-            m_item = 0;
+            m_finishedCount = 0;
         }
 
         public List<string> GetDownloadedStringIDs()
@@ -1251,20 +1251,20 @@ namespace QUADARIO.EikonUpdater
 
         private void download_RequestCompleted(object sender, EventArgs e)
         {
-            // m_item counts finished downloads, both completed and failed, since the last Cleanup or Cancel.
+            // m_finishedCount counts finished downloads, both completed and failed, since the last Cleanup or Cancel.
             // The batch ends when it reaches the list size, so every Download must raise exactly
             // one of RequestCompleted or RequestError.
             // Each download raises it on its own thread, so the count is advanced atomically.
-            int item = System.Threading.Interlocked.Increment(ref m_item);
+            int finishedCount = System.Threading.Interlocked.Increment(ref m_finishedCount);
 
             if (m_useResumeMode)
             {
                 SaveMetadata();
             }
 
-            // Reaching the count does not mean success. Errors also advance m_item, so
+            // Reaching the count does not mean success. Errors also advance m_finishedCount, so
             // AllCompleted decides between the Completed and Stopped events.
-            if (item == m_downloadList.Count)
+            if (finishedCount == m_downloadList.Count)
             {
                 if (AllCompleted())
                 {
@@ -1281,9 +1281,9 @@ namespace QUADARIO.EikonUpdater
         {
             // A failed download counts toward the batch total the same way as a completed one.
             // When the last one fails, the batch ends as Stopped without saving metadata.
-            int item = System.Threading.Interlocked.Increment(ref m_item);
+            int finishedCount = System.Threading.Interlocked.Increment(ref m_finishedCount);
 
-            if (item == m_downloadList.Count)
+            if (finishedCount == m_downloadList.Count)
             {
                 FireDownloadStopped();
             }
