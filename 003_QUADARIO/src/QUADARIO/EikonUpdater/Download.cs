@@ -267,15 +267,15 @@ namespace QUADARIO.EikonUpdater
                 m_useSha256 = false;
             }
 
-            double _bandwidthMbps = 0d;
-            if (!string.IsNullOrEmpty(info.DownloadThrottle) && !double.TryParse(info.DownloadThrottle, out _bandwidthMbps))
+            double bandwidthMbps = 0d;
+            if (!string.IsNullOrEmpty(info.DownloadThrottle) && !double.TryParse(info.DownloadThrottle, out bandwidthMbps))
             {
-                _bandwidthMbps = 0d;
+                bandwidthMbps = 0d;
             }
 
             _bandwidthBps = 0d;
-            if (_bandwidthMbps > 0d)
-                _bandwidthBps = (_bandwidthMbps * 1024 * 1024) / 8;
+            if (bandwidthMbps > 0d)
+                _bandwidthBps = (bandwidthMbps * 1024 * 1024) / 8;
 
             m_isDesktopProxyHeaderRequired = info.IsDesktopProxyHeaderRequired;
 
@@ -287,11 +287,11 @@ namespace QUADARIO.EikonUpdater
             m_proxyServer = string.IsNullOrEmpty(server) ? string.Empty : server;
             m_proxyUsername = string.IsNullOrEmpty(username) ? string.Empty : username;
 
-            string m_proxyPassword = string.IsNullOrEmpty(password) ? string.Empty : password;
+            string proxyPassword = string.IsNullOrEmpty(password) ? string.Empty : password;
 
-            SetProxyPassword(m_proxyPassword);
+            SetProxyPassword(proxyPassword);
             m_currentProxyUsername = m_proxyUsername;
-            SetCurrentProxyPassword(m_proxyPassword);
+            SetCurrentProxyPassword(proxyPassword);
         }
 
         public void SetAdditionalInstallParameters(string additionalInstallParameters)
@@ -527,7 +527,7 @@ namespace QUADARIO.EikonUpdater
                     }
 
                     // To verify MD5 hash for each segment
-                    bool isChecksumOk = false;
+                    bool isChecksumFailed = false;
                     string checksumType = "";
                     if (m_useSha256)
                     {
@@ -536,7 +536,7 @@ namespace QUADARIO.EikonUpdater
                         {
                             checksumType = "SHA256";
                             m_errorCode = 6;
-                            isChecksumOk = true;
+                            isChecksumFailed = true;
                         }
                     }
                     else
@@ -546,11 +546,11 @@ namespace QUADARIO.EikonUpdater
                         {
                             checksumType = "MD5";
                             m_errorCode = 3;
-                            isChecksumOk = true;
+                            isChecksumFailed = true;
                         }
                     }
 
-                    if (isChecksumOk)
+                    if (isChecksumFailed)
                     {
                         _logger.Debug(String.Format("[Download] {0} checksum failed :{1}", checksumType,m_fileName));
                         File.Delete(m_destinationFile);
@@ -745,16 +745,16 @@ namespace QUADARIO.EikonUpdater
 
         private void RemoveDownloadFile()
         {
-            string f = m_destinationFile;
+            string file = m_destinationFile;
             if (m_state != DownloadState.Completed)
-                f = f + ".EikonUpdater";
+                file = file + ".EikonUpdater";
 
             lock (this)
             {
                 try
                 {
-                    if (File.Exists(f))
-                        File.Delete(f);
+                    if (File.Exists(file))
+                        File.Delete(file);
                 }
                 catch (Exception e)
                 {
