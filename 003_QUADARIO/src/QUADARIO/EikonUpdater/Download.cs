@@ -383,7 +383,7 @@ namespace QUADARIO.EikonUpdater
                             {
                                 _logger.Debug(String.Format("[Download] Succeed, file={0} checksum={1} ", m_fileName, checksum));
                                 m_progress = 100;
-                                m_errorCode = 0;
+                                m_errorCode = CheckDownloadErrorCode.Success;
                                 FireRequestCompleted();
                                 return;
                             }
@@ -535,7 +535,7 @@ namespace QUADARIO.EikonUpdater
                             !VerifySha256Hash(m_destinationFile, m_checksumSha256))
                         {
                             checksumType = "SHA256";
-                            m_errorCode = 6;
+                            m_errorCode = CheckDownloadErrorCode.SHA256ChecksumFailed;
                             isChecksumFailed = true;
                         }
                     }
@@ -545,7 +545,7 @@ namespace QUADARIO.EikonUpdater
                             !VerifyMD5Hash(m_destinationFile, m_checksum))
                         {
                             checksumType = "MD5";
-                            m_errorCode = 3;
+                            m_errorCode = CheckDownloadErrorCode.MD5ChecksumFailed;
                             isChecksumFailed = true;
                         }
                     }
@@ -559,7 +559,7 @@ namespace QUADARIO.EikonUpdater
                     }
                 }
 
-                m_errorCode = 0;
+                m_errorCode = CheckDownloadErrorCode.Success;
 
                 FireRequestCompleted();
             }
@@ -579,7 +579,7 @@ namespace QUADARIO.EikonUpdater
                 }
 
                 _logger.Debug(String.Format("[Download] Exception :{0}", e.Message));
-                m_errorCode = 1;
+                m_errorCode = CheckDownloadErrorCode.UnknownException;
                 FireRequestError();
             }
         }
@@ -736,7 +736,7 @@ namespace QUADARIO.EikonUpdater
                 catch (Exception e)
                 {
                     _logger.Debug(String.Format("[GetFileInfoWithRanges] unexpected error : {0}", e.Message));
-                    m_errorCode = 1;
+                    m_errorCode = CheckDownloadErrorCode.UnknownException;
                 }
             }
             stream = null;

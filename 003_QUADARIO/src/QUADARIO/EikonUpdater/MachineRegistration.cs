@@ -293,7 +293,7 @@ namespace QUADARIO.EikonUpdater
                 // Error codes set here: 2 for no server URL, 4 for an unreadable stream, 5 when
                 // the update is already pending, 1 for an unexpected error, the HTTP status for a
                 // WebException that has a response, and 0 when downloads are queued.
-                _checkUpdateErrorCode = 2;
+                _checkUpdateErrorCode = CheckUpdateErrorCode.UpdateServerUrlIsEmpty;
                 return false;
             }
 
@@ -358,7 +358,7 @@ namespace QUADARIO.EikonUpdater
                                 if (responseStream == null)
                                 {
                                     _logger.Debug("[CheckUpdate] Cannot read the stream");
-                                    _checkUpdateErrorCode = 4;
+                                    _checkUpdateErrorCode = CheckUpdateErrorCode.CannotReadStream;
                                     continue;
                                 }
                                 serializer = new DataContractJsonSerializer(typeof(List<PackageInfo>));
@@ -380,7 +380,7 @@ namespace QUADARIO.EikonUpdater
                                     if (eikonInfo.PendingInstallVersion.StringIdSet.SetEquals(updateListStringId))
                                     {
                                         _logger.Debug("These packages are already downloaded and pre-installed.");
-                                        _checkUpdateErrorCode = 5;
+                                        _checkUpdateErrorCode = CheckUpdateErrorCode.PendingSwitch;
                                         if (CheckUpdateCompleted != null)
                                         {
                                             var args = new CheckUpdateEventArgs();
@@ -434,7 +434,7 @@ namespace QUADARIO.EikonUpdater
                                         return true;
                                     }
 
-                                    _checkUpdateErrorCode = 0;
+                                    _checkUpdateErrorCode = CheckUpdateErrorCode.Success;
                                     // Any running download is cancelled before the proxy, silent
                                     // mode and resume file are changed and the new package list is
                                     // queued.
@@ -535,7 +535,7 @@ namespace QUADARIO.EikonUpdater
                 catch (Exception e)
                 {
                     _logger.Error("[CheckUpdate] Unexpected error:{0}", e.Message);
-                    _checkUpdateErrorCode = 1;
+                    _checkUpdateErrorCode = CheckUpdateErrorCode.UnknownException;
                 }
             }
 
