@@ -62,11 +62,11 @@ namespace QUADARIO.EikonUpdater
             {
                 get
                 {
-                    return RSACryptographer.Decrypt(_encrytedPassword);
+                    return RSACryptographer.Decrypt(_encryptedPassword);
                 }
                 set
                 {
-                    _encrytedPassword = RSACryptographer.Encrypt(value);
+                    _encryptedPassword = RSACryptographer.Encrypt(value);
                 }
             }
             public string UpdateServerURL { get; set; }
@@ -87,7 +87,7 @@ namespace QUADARIO.EikonUpdater
             public bool UseHttps { get; set; }
             public int? DownloadInfoTimeout { get; set; }
             public bool? UseMSI { get; set; }
-            private byte[] _encrytedPassword;
+            private byte[] _encryptedPassword;
             
         }
         public event EventHandler<CheckUpdateEventArgs> CheckUpdateCompleted;
@@ -217,9 +217,9 @@ namespace QUADARIO.EikonUpdater
                     
                     byte[] serializedReg = mStream.ToArray();
 
-                    using (var outpuStream = request.GetRequestStream())
+                    using (var outputStream = request.GetRequestStream())
                     {
-                        outpuStream.Write(serializedReg, 0, serializedReg.Length);
+                        outputStream.Write(serializedReg, 0, serializedReg.Length);
                     }
 
                     using (var webResponse = (HttpWebResponse)request.GetResponse())
@@ -314,26 +314,26 @@ namespace QUADARIO.EikonUpdater
 
                     ConfigReader config = new ConfigReader();
 
-                    CheckUpdateInfoEx reg = new CheckUpdateInfoEx();
+                    CheckUpdateInfoEx checkUpdateInfo = new CheckUpdateInfoEx();
 
-                    reg.InstallationGuid = new Guid(config.GetProperty(ConfigReader.PropertyType.INSTALL_ID));
-                    reg.MachineUUID = new Guid(MachineUtil.GetMachineUUID());
-                    reg.InstalledPackageInfo = new InstalledPackagesInfo();
-                    reg.InstalledPackageInfo.PackagePlatform = config.GetProperty(ConfigReader.PropertyType.EIKON_XML_EXCELTARGET);
-                    reg.InstalledPackageInfo.ProductType = RegistrationInfo.ProductType.Eikon.ToString();
+                    checkUpdateInfo.InstallationGuid = new Guid(config.GetProperty(ConfigReader.PropertyType.INSTALL_ID));
+                    checkUpdateInfo.MachineUUID = new Guid(MachineUtil.GetMachineUUID());
+                    checkUpdateInfo.InstalledPackageInfo = new InstalledPackagesInfo();
+                    checkUpdateInfo.InstalledPackageInfo.PackagePlatform = config.GetProperty(ConfigReader.PropertyType.EIKON_XML_EXCELTARGET);
+                    checkUpdateInfo.InstalledPackageInfo.ProductType = RegistrationInfo.ProductType.Eikon.ToString();
                     // With requestForDiff true the installation says it can take patches, so the
                     // server may offer partial packages.
-                    reg.Patchable = requestForDiff;
-                    reg.InstalledPackageInfo.Version = config.GetProperty(ConfigReader.PropertyType.MSI_PRODUCT_VERSION);
-                    reg.InstalledPackageInfo.AddonStringIdList = config.GetAddonList();
+                    checkUpdateInfo.Patchable = requestForDiff;
+                    checkUpdateInfo.InstalledPackageInfo.Version = config.GetProperty(ConfigReader.PropertyType.MSI_PRODUCT_VERSION);
+                    checkUpdateInfo.InstalledPackageInfo.AddonStringIdList = config.GetAddonList();
 
                     DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(CheckUpdateInfoEx));
                     MemoryStream mStream = new MemoryStream();
-                    serializer.WriteObject(mStream, reg);
-                    byte[] serializedReg = mStream.ToArray();
-                    using (var outpuStream = request.GetRequestStream())
+                    serializer.WriteObject(mStream, checkUpdateInfo);
+                    byte[] serializedInfo = mStream.ToArray();
+                    using (var outputStream = request.GetRequestStream())
                     {
-                        outpuStream.Write(serializedReg, 0, serializedReg.Length);
+                        outputStream.Write(serializedInfo, 0, serializedInfo.Length);
                     }
 
                     using (var webResponse = (HttpWebResponse)request.GetResponse())
@@ -574,26 +574,26 @@ namespace QUADARIO.EikonUpdater
 
                     ConfigReader config = new ConfigReader();
 
-                    CheckUpdateInfoEx reg = new CheckUpdateInfoEx();
+                    CheckUpdateInfoEx checkUpdateInfo = new CheckUpdateInfoEx();
 
-                    reg.InstallationGuid = new Guid(config.GetProperty(ConfigReader.PropertyType.INSTALL_ID));
-                    reg.MachineUUID = new Guid(MachineUtil.GetMachineUUID());
-                    reg.InstalledPackageInfo = new InstalledPackagesInfo();
-                    reg.InstalledPackageInfo.PackagePlatform = config.GetProperty(ConfigReader.PropertyType.EIKON_XML_EXCELTARGET);
-                    reg.InstalledPackageInfo.ProductType = RegistrationInfo.ProductType.Eikon.ToString();
+                    checkUpdateInfo.InstallationGuid = new Guid(config.GetProperty(ConfigReader.PropertyType.INSTALL_ID));
+                    checkUpdateInfo.MachineUUID = new Guid(MachineUtil.GetMachineUUID());
+                    checkUpdateInfo.InstalledPackageInfo = new InstalledPackagesInfo();
+                    checkUpdateInfo.InstalledPackageInfo.PackagePlatform = config.GetProperty(ConfigReader.PropertyType.EIKON_XML_EXCELTARGET);
+                    checkUpdateInfo.InstalledPackageInfo.ProductType = RegistrationInfo.ProductType.Eikon.ToString();
                     // Always asks for full packages, not patches, so the CORE package can be found
                     // by its type.
-                    reg.Patchable = false;
-                    reg.InstalledPackageInfo.Version = config.GetProperty(ConfigReader.PropertyType.MSI_PRODUCT_VERSION);
-                    reg.InstalledPackageInfo.AddonStringIdList = config.GetAddonList();
+                    checkUpdateInfo.Patchable = false;
+                    checkUpdateInfo.InstalledPackageInfo.Version = config.GetProperty(ConfigReader.PropertyType.MSI_PRODUCT_VERSION);
+                    checkUpdateInfo.InstalledPackageInfo.AddonStringIdList = config.GetAddonList();
 
                     DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(CheckUpdateInfoEx));
                     MemoryStream mStream = new MemoryStream();
-                    serializer.WriteObject(mStream, reg);
-                    byte[] serializedReg = mStream.ToArray();
-                    using (var outpuStream = request.GetRequestStream())
+                    serializer.WriteObject(mStream, checkUpdateInfo);
+                    byte[] serializedInfo = mStream.ToArray();
+                    using (var outputStream = request.GetRequestStream())
                     {
-                        outpuStream.Write(serializedReg, 0, serializedReg.Length);
+                        outputStream.Write(serializedInfo, 0, serializedInfo.Length);
                     }
 
                     using (var webResponse = (HttpWebResponse)request.GetResponse())
