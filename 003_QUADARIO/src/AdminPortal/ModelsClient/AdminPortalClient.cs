@@ -435,11 +435,11 @@ namespace QUADARIO.EikonUpdater
 			public string UpdateServerURL { get; set; }
 			public string ProxyServer { get; set; }
 			public string ProxyUserName { get; set; }
-            private byte[] _encrytedPassword;
+            private byte[] _encryptedPassword;
             public string ProxyPassword
             {
-                get { return RSACryptographer.Decrypt(_encrytedPassword); }
-                set { _encrytedPassword = RSACryptographer.Encrypt(value); }
+                get { return RSACryptographer.Decrypt(_encryptedPassword); }
+                set { _encryptedPassword = RSACryptographer.Encrypt(value); }
             }
 		    public bool IsSilentMode { get; set; }
 		}
@@ -475,8 +475,8 @@ namespace QUADARIO.EikonUpdater
                 try
                 {
                     _logger.Debug("[GetManualUpdateList] createWebRequest attempt={0}", i);
-                    HttpWebRequest _httpRequest = HttpWebRequestUtil.CreateWebRequest(url, info.CookieName, info.CookieValue, proxyServer, proxyUsername, proxyPassword);
-                    proxyFrom = _httpRequest.Proxy.GetProxy(new Uri(url)).ToString();
+                    HttpWebRequest httpRequest = HttpWebRequestUtil.CreateWebRequest(url, info.CookieName, info.CookieValue, proxyServer, proxyUsername, proxyPassword);
+                    proxyFrom = httpRequest.Proxy.GetProxy(new Uri(url)).ToString();
                     ConfigReader reader = new ConfigReader();
 
                     var infoEx = new GetNewAddonsInfo()
@@ -495,17 +495,17 @@ namespace QUADARIO.EikonUpdater
                     MemoryStream jsonMemoryStream = new MemoryStream();
                     jsonSerializer.WriteObject(jsonMemoryStream, infoEx);
                     byte[] jsonBytes = jsonMemoryStream.ToArray();
-                    using (Stream requestStream = _httpRequest.GetRequestStream())
+                    using (Stream requestStream = httpRequest.GetRequestStream())
                     {
                         requestStream.Write(jsonBytes, 0, jsonBytes.Length);
                     }
 
-                    using (HttpWebResponse _respone = (HttpWebResponse)_httpRequest.GetResponse())
+                    using (HttpWebResponse response = (HttpWebResponse)httpRequest.GetResponse())
                     {
-                        _logger.Debug("[GetManualUpdateList] response={0}", _respone.StatusCode);
-                        if (_respone.StatusCode == HttpStatusCode.OK)
+                        _logger.Debug("[GetManualUpdateList] response={0}", response.StatusCode);
+                        if (response.StatusCode == HttpStatusCode.OK)
                         {
-                            using (Stream stream = _respone.GetResponseStream())
+                            using (Stream stream = response.GetResponseStream())
                             {
                                 if (stream == null)
                                 {
@@ -513,8 +513,7 @@ namespace QUADARIO.EikonUpdater
                                     continue;
                                 }
                                 jsonSerializer = new DataContractJsonSerializer(typeof(List<PackageInfoForGetNewAddons>));
-                                List<PackageInfoForGetNewAddons> _fileAddonsInfo = (List<PackageInfoForGetNewAddons>)jsonSerializer.ReadObject(stream);
-                                ret = _fileAddonsInfo;
+                                ret = (List<PackageInfoForGetNewAddons>)jsonSerializer.ReadObject(stream);
                                 return ret;
                             }
                         }
