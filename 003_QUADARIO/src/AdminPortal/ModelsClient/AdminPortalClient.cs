@@ -184,9 +184,7 @@ namespace AdminPortal.ModelsClient
                     len = stream.Read(buffer, 0, buffer.Length);
                 }
                 stream.Flush();
-                SerializableRegistrationInfo regInfo = Deserialize(decryptedStream.ToArray());
-
-                return regInfo;
+                return Deserialize(decryptedStream.ToArray());
             }
             catch (Exception)
             {
@@ -201,11 +199,11 @@ namespace AdminPortal.ModelsClient
         private byte[] Serialize(SerializableRegistrationInfo regInfo)
         {
             BinaryFormatter serializer = new BinaryFormatter();
-            MemoryStream s = new MemoryStream();
+            MemoryStream stream = new MemoryStream();
             serializer.Binder = new AssemblyDeserializeBinder();
-            serializer.Serialize(s, regInfo);
-            s.Position = 0;
-            return s.ToArray();
+            serializer.Serialize(stream, regInfo);
+            stream.Position = 0;
+            return stream.ToArray();
         }
 
         private SerializableRegistrationInfo Deserialize(byte[] regInfo)
