@@ -267,15 +267,15 @@ namespace QUADARIO.EikonUpdater
                 m_useSha256 = false;
             }
 
-            double _bandwidthMbps = 0d;
-            if (!string.IsNullOrEmpty(info.DownloadThrottle) && !double.TryParse(info.DownloadThrottle, out _bandwidthMbps))
+            double bandwidthMbps = 0d;
+            if (!string.IsNullOrEmpty(info.DownloadThrottle) && !double.TryParse(info.DownloadThrottle, out bandwidthMbps))
             {
-                _bandwidthMbps = 0d;
+                bandwidthMbps = 0d;
             }
 
             _bandwidthBps = 0d;
-            if (_bandwidthMbps > 0d)
-                _bandwidthBps = (_bandwidthMbps * 1024 * 1024) / 8;
+            if (bandwidthMbps > 0d)
+                _bandwidthBps = (bandwidthMbps * 1024 * 1024) / 8;
 
             m_isDesktopProxyHeaderRequired = info.IsDesktopProxyHeaderRequired;
 
@@ -287,11 +287,11 @@ namespace QUADARIO.EikonUpdater
             m_proxyServer = string.IsNullOrEmpty(server) ? string.Empty : server;
             m_proxyUsername = string.IsNullOrEmpty(username) ? string.Empty : username;
 
-            string m_proxyPassword = string.IsNullOrEmpty(password) ? string.Empty : password;
+            string proxyPassword = string.IsNullOrEmpty(password) ? string.Empty : password;
 
-            SetProxyPassword(m_proxyPassword);
+            SetProxyPassword(proxyPassword);
             m_currentProxyUsername = m_proxyUsername;
-            SetCurrentProxyPassword(m_proxyPassword);
+            SetCurrentProxyPassword(proxyPassword);
         }
 
         public void SetAdditionalInstallParameters(string additionalInstallParameters)
@@ -383,7 +383,7 @@ namespace QUADARIO.EikonUpdater
                             {
                                 _logger.Debug(String.Format("[Download] Succeed, file={0} checksum={1} ", m_fileName, checksum));
                                 m_progress = 100;
-                                m_errorCode = 0;
+                                m_errorCode = CheckDownloadErrorCode.Success;
                                 FireRequestCompleted();
                                 return;
                             }
@@ -527,7 +527,7 @@ namespace QUADARIO.EikonUpdater
                     }
 
                     // To verify MD5 hash for each segment
-                    bool isChecksumOk = false;
+                    bool isChecksumFailed = false;
                     string checksumType = "";
                     if (m_useSha256)
                     {
@@ -535,8 +535,8 @@ namespace QUADARIO.EikonUpdater
                             !VerifySha256Hash(m_destinationFile, m_checksumSha256))
                         {
                             checksumType = "SHA256";
-                            m_errorCode = 6;
-                            isChecksumOk = true;
+                            m_errorCode = CheckDownloadErrorCode.SHA256ChecksumFailed;
+                            isChecksumFailed = true;
                         }
                     }
                     else
@@ -545,12 +545,12 @@ namespace QUADARIO.EikonUpdater
                             !VerifyMD5Hash(m_destinationFile, m_checksum))
                         {
                             checksumType = "MD5";
-                            m_errorCode = 3;
-                            isChecksumOk = true;
+                            m_errorCode = CheckDownloadErrorCode.MD5ChecksumFailed;
+                            isChecksumFailed = true;
                         }
                     }
 
-                    if (isChecksumOk)
+                    if (isChecksumFailed)
                     {
                         _logger.Debug(String.Format("[Download] {0} checksum failed :{1}", checksumType,m_fileName));
                         File.Delete(m_destinationFile);
@@ -559,7 +559,7 @@ namespace QUADARIO.EikonUpdater
                     }
                 }
 
-                m_errorCode = 0;
+                m_errorCode = CheckDownloadErrorCode.Success;
 
                 FireRequestCompleted();
             }
@@ -579,7 +579,7 @@ namespace QUADARIO.EikonUpdater
                 }
 
                 _logger.Debug(String.Format("[Download] Exception :{0}", e.Message));
-                m_errorCode = 1;
+                m_errorCode = CheckDownloadErrorCode.UnknownException;
                 FireRequestError();
             }
         }
@@ -736,7 +736,7 @@ namespace QUADARIO.EikonUpdater
                 catch (Exception e)
                 {
                     _logger.Debug(String.Format("[GetFileInfoWithRanges] unexpected error : {0}", e.Message));
-                    m_errorCode = 1;
+                    m_errorCode = CheckDownloadErrorCode.UnknownException;
                 }
             }
             stream = null;
@@ -745,16 +745,16 @@ namespace QUADARIO.EikonUpdater
 
         private void RemoveDownloadFile()
         {
-            string f = m_destinationFile;
+            string file = m_destinationFile;
             if (m_state != DownloadState.Completed)
-                f = f + ".EikonUpdater";
+                file = file + ".EikonUpdater";
 
             lock (this)
             {
                 try
                 {
-                    if (File.Exists(f))
-                        File.Delete(f);
+                    if (File.Exists(file))
+                        File.Delete(file);
                 }
                 catch (Exception e)
                 {
